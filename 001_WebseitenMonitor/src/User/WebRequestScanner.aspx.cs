@@ -1,0 +1,43 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using WebseitenMonitor.DomainObjects.Behaviour;
+
+namespace WebseitenMonitor.User {
+	public class WebRequestScanner : System.Web.UI.Page {
+		protected System.Web.UI.WebControls.Label resultLabel;
+
+		private void Page_Load(object sender, System.EventArgs e) {
+			System.Text.StringBuilder sb = new System.Text.StringBuilder();
+			System.Collections.Specialized.NameValueCollection headers = Request.Headers;
+
+			String[] keys = headers.AllKeys;
+			foreach (String key in keys)
+				sb.Append(HttpUtility.HtmlEncode(key) + ": " + HttpUtility.HtmlEncode(headers[key]) + "<br>");
+
+			resultLabel.Text = sb.ToString();
+		}
+
+		#region Vom Web Form-Designer generierter Code
+		override protected void OnInit(EventArgs e) {
+			//
+			// CODEGEN: Dieser Aufruf ist für den ASP.NET Web Form-Designer erforderlich.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Erforderliche Methode für die Designerunterstützung. Der Inhalt der Methode darf
+		/// nicht mit dem Code-Editor geändert werden.
+		/// </summary>
+		private void InitializeComponent() {    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}
