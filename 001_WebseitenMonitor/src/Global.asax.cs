@@ -25,7 +25,7 @@ namespace WebseitenMonitor
 		
 		protected void Application_Start(Object sender, EventArgs e)
 		{
-
+			log4net.Config.XmlConfigurator.Configure();
 		}
  
 		protected void Session_Start(Object sender, EventArgs e)

@@ -43,7 +43,7 @@ namespace WebseitenMonitor.Admin {
 				string outMessage;
 				UsersMediator.WriteResult writeResult =UsersMediator.CreateNewUser (NameTextBox.Text, PasswdTextBox.Text, (string)Session ["NewUser_Role"], out outMessage);
 				
-				if (writeResult == UsersMediator.WriteResult.Success) {
+				if (writeResult == UsersMediator.WriteResult.Ok) {
 					Session.Remove ("NewUser_Role");
 					Response.Redirect ("./UserManagement_Main.aspx");
 				} else {

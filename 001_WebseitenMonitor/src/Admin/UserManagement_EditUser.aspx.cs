@@ -75,7 +75,7 @@ namespace WebseitenMonitor.Admin {
 				string outMessage;
 				UsersMediator.UpdateResult updateResult =UsersMediator.UpdateUser ((int)Session ["EditUser_Id"], NameTextBox.Text, PasswdTextBox.Text, out outMessage);
 				
-				if (updateResult == UsersMediator.UpdateResult.Success) {
+				if (updateResult == UsersMediator.UpdateResult.Ok) {
 					Session.Remove ("EditUser_Id");
 					Response.Redirect ("./UserManagement_Main.aspx");
 				} else {

@@ -30,7 +30,7 @@ namespace WebseitenMonitor.Admin {
 
 			UsersMediator.ReadResult rResult =UsersMediator. LoadUsers (new string[] { "users" }, out users, out outMessage);
 
-			if (rResult == UsersMediator.ReadResult.Success) {
+			if (rResult == UsersMediator.ReadResult.Ok) {
 				UserList.DataSource = users;
 				UserList.DataTextField = "Value";
 				UserList.DataValueField = "Key";
@@ -40,7 +40,7 @@ namespace WebseitenMonitor.Admin {
 			Hashtable admins;
 			rResult =UsersMediator. LoadUsers (new string[] { "admins" }, out admins, out outMessage);
 			
-			if (rResult == UsersMediator.ReadResult.Success) {
+			if (rResult == UsersMediator.ReadResult.Ok) {
 				AdminList.DataSource = admins;
 				AdminList.DataTextField = "Value";
 				AdminList.DataValueField = "Key";
@@ -78,7 +78,7 @@ namespace WebseitenMonitor.Admin {
 				string outMessage;
 				UsersMediator.DeleteResult dResult =UsersMediator.DeleteUser (id, out outMessage);
 
-				if (dResult == UsersMediator.DeleteResult.Success) {
+				if (dResult == UsersMediator.DeleteResult.Ok) {
 					Response.Redirect ("./UserManagement_Main.aspx");
 				} else {
 					ErrorLabel.Text = outMessage;
@@ -116,7 +116,7 @@ namespace WebseitenMonitor.Admin {
 				string outMessage;
 				UsersMediator.DeleteResult dResult =UsersMediator.DeleteUser (id, out outMessage);
 
-				if (dResult == UsersMediator.DeleteResult.Success) {
+				if (dResult == UsersMediator.DeleteResult.Ok) {
 					Response.Redirect ("./UserManagement_Main.aspx");
 				} else {
 					ErrorLabel.Text = outMessage;

@@ -75,7 +75,7 @@ namespace WebseitenMonitor.User {
 				string message;
 				switch ( ChangeObservationsMediator.LoadChangeObservation(showObsId, out changeObs, out message) ) {
 
-					case ChangeObservationsMediator.ReadResult.Success:
+					case ChangeObservationsMediator.ReadResult.Ok:
 						obsTree = new ObservedDocumentsTree(changeObs);
 						Session["ObservedDocumentsTree"] = obsTree;
 						log.Debug("obsTree.Id: " + obsTree.Id + "obsTree.ChangeState: " + obsTree.ChangeState + " " + (int)obsTree.ChangeState);
@@ -224,7 +224,7 @@ namespace WebseitenMonitor.User {
 			string message;
 			switch ( ObservationsMediator.DeleteObservation(obsTree.Id, out message)) {
 
-				case ObservationsMediator.DeleteResult.Success:
+				case ObservationsMediator.DeleteResult.Ok:
 					Session.Remove("ObservedDocumentsTree");
 					Response.Redirect("./CategoryContent.aspx");
 					break;
@@ -255,22 +255,22 @@ namespace WebseitenMonitor.User {
 			string message;
 			
 			switch ( ChangeObservationsMediator.LoadChangeObservation(obsTree.Id, out changeObs, out message) ) {
-				case ChangeObservationsMediator.ReadResult.Success:
+				case ChangeObservationsMediator.ReadResult.Ok:
 					
 					// Datenbankzugriff aktualisieren
 					int updatedUserCheckCounter = (int)Session["UserCheckCounter"] + 1;
 					switch ( changeObs.Check(updatedUserCheckCounter, out message) ) {
-						case CheckResult.Success:
+						case CheckResult.Ok:
 							UserDataWrapper user = new UserDataWrapper(User.Identity.Name);
 
 							switch ( UsersMediator.UpdateUsersCheckCounter(user.Userid, updatedUserCheckCounter, out message) ) {
-								case UsersMediator.UpdateResult.Success:
+								case UsersMediator.UpdateResult.Ok:
 									
 									// Session aktualisieren
 									Session["UserCheckCounter"] = updatedUserCheckCounter;
 
 									switch ( ChangeObservationsMediator.UpdateCheckedChangeObservation(changeObs, out message) ) {
-										case ChangeObservationsMediator.UpdateResult.Success:
+										case ChangeObservationsMediator.UpdateResult.Ok:
 
 											ObservedDocumentsTree updatedObsTree = new ObservedDocumentsTree(changeObs);
 											

@@ -128,7 +128,7 @@ namespace WebseitenMonitor.User {
 			ChangeObservation changeObs;
 			string message;
 			switch ( ChangeObservationsMediator.LoadChangeObservation(obsTree.Id, out changeObs, out message) ) {
-				case ChangeObservationsMediator.ReadResult.Success:
+				case ChangeObservationsMediator.ReadResult.Ok:
 
 					ChangeObservation.ChangePropertiesEnum changePropertiesResult = changeObs.ChangeProperties(NameTextBox.Text, new Uri(UrlTextBox.Text), Convert.ToInt32(DepthTextBox.Text));
 					switch ( changePropertiesResult ) {
@@ -146,7 +146,7 @@ namespace WebseitenMonitor.User {
 						case ChangeObservation.ChangePropertiesEnum.Success:
 							switch ( ChangeObservationsMediator.UpdateChangedPropertiesChangeObservation(changeObs, out message) ) {
 
-								case ChangeObservationsMediator.UpdateResult.Success:
+								case ChangeObservationsMediator.UpdateResult.Ok:
 									// do nothing
 									break;
 						

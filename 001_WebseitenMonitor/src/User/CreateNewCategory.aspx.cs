@@ -66,7 +66,7 @@ namespace WebseitenMonitor.User {
 
 			switch ( catNav.InsertCategory(catNav.SelectedCategoryId, NewCategoryNameTextBox.Text, out message) ) {
 
-				case CategoryNavigationForest.InsertCategoryResult.Success:
+				case CategoryNavigationForest.InsertCategoryResult.Ok:
 					catNav.OpenCategory(catNav.SelectedCategoryId);
 					Session["NavigationUpdateRequired"] = true;
 					Response.Redirect("./CategoryContent.aspx");

@@ -173,7 +173,7 @@ namespace WebseitenMonitor.User {
 				
 				// 2. persist the new observation
 				ChangeObservationsMediator.WriteResult writeResult = ChangeObservationsMediator.WriteNewChangeObservation((string)Session["CreateWizard_NameItem"], (Uri)Session["CreateWizard_UrlItem"], forest.SelectedCategoryId, Convert.ToInt32(DepthTextBox.Text), out newObservationId, out reason);
-				if (writeResult == ChangeObservationsMediator.WriteResult.OK) {
+				if (writeResult == ChangeObservationsMediator.WriteResult.Ok) {
 					// Response.Redirect ends the request by default, so when it is reached the
 					// session cleanup below does not run and the wizard keys stay in the session.
 					Response.Redirect("./ChangeObservationDetail.aspx?show=" + newObservationId);

@@ -258,7 +258,7 @@ namespace WebseitenMonitor.User {
 				if (Session["CreateWizard_SelectedElementsPositionDescriptorItem"] != null) Session.Remove("CreateWizard_SelectedElementsPositionDescriptorItem");
 
 				// goto result page
-				if (writeResult != UserDefinedMessageObservationMediator.WriteResult.OK) {
+				if (writeResult != UserDefinedMessageObservationMediator.WriteResult.Ok) {
 					Session["ErrorMessage"] = @"Es ist ein Problem w&auml;hrend dem Datenbankzugriff aufgetreten!";
 					Response.Redirect("./ErrorPage.aspx");
 				}

@@ -112,32 +112,32 @@ namespace WebseitenMonitor.UserSelection
 			HtmlTagToken frameSetBeginTag = null;
 			HtmlTagToken baseTag = null;
 			// erste Tags lesen
-			while (htmlTag.kind != HtmlTagToken.EndOfDocumentKind)
+			while (htmlTag.kind != HtmlTagToken.eof)
 			{
 				// lese das Beginn-Html-Tag(ist i.A. der erste)
-				if (htmlTag.name.Equals("html") && htmlTag.kind == HtmlTagToken.BeginningKind)
+				if (htmlTag.name.Equals("html") && htmlTag.kind == HtmlTagToken.openingTag)
 				{
 					htmlBeginTag = htmlTag;
 				}
-				else if (htmlTag.name.Equals("head") && htmlTag.kind == HtmlTagToken.BeginningKind)
+				else if (htmlTag.name.Equals("head") && htmlTag.kind == HtmlTagToken.openingTag)
 				{
 					headBeginTag = htmlTag;
 				}
-				else if (htmlTag.name.Equals("head") && htmlTag.kind == HtmlTagToken.EndingKind)
+				else if (htmlTag.name.Equals("head") && htmlTag.kind == HtmlTagToken.closingTag)
 				{
 					headEndTag = htmlTag;
 				}
-				else if (htmlTag.name.Equals("body") && htmlTag.kind == HtmlTagToken.BeginningKind)
+				else if (htmlTag.name.Equals("body") && htmlTag.kind == HtmlTagToken.openingTag)
 				{
 					bodyBeginTag = htmlTag;
 					break;
 				}
-				else if (htmlTag.name.Equals("frameset") && htmlTag.kind == HtmlTagToken.BeginningKind)
+				else if (htmlTag.name.Equals("frameset") && htmlTag.kind == HtmlTagToken.openingTag)
 				{
 					frameSetBeginTag = htmlTag;
 					break;
 				}
-				else if (htmlTag.name.Equals("base") && htmlTag.kind != HtmlTagToken.EndingKind)
+				else if (htmlTag.name.Equals("base") && htmlTag.kind != HtmlTagToken.closingTag)
 				{
 					baseTag = htmlTag;
 				}
@@ -241,7 +241,7 @@ namespace WebseitenMonitor.UserSelection
 
 			ArrayList removeIndexes = new ArrayList();
 			attributeToken = tagScanner.NextAttribute();
-			while (attributeToken.kind != HtmlTagAttributeToken.EndingKind)
+			while (attributeToken.kind != HtmlTagAttributeToken.eof)
 			{
 				if (attributeToken.name.Equals("onload") || attributeToken.name.Equals("onunload"))
 					removeIndexes.Add(attributeToken);

@@ -34,7 +34,7 @@ namespace WebseitenMonitor.User.Select {
 
 			DomainObjects.DataSource.DataSource.GetSourceReaderResult getSourceReaderResult = ds.GetSourceReader (out sourceReader, out logMessage);
 
-			if (getSourceReaderResult != DomainObjects.DataSource.DataSource.GetSourceReaderResult.Success) {
+			if (getSourceReaderResult != DomainObjects.DataSource.DataSource.GetSourceReaderResult.Ok) {
 				Response.Output.Write ("<html><head></head><body><p>Es ist ein Fehler aufgetreten: " + logMessage + "</p></body></html>");
 				return;
 			}
@@ -111,7 +111,7 @@ namespace WebseitenMonitor.User.Select {
 				out logMessage
 			);
 
-			if (enhanceResult != UserSelection.UserSelectionHtmlPageEnhancer.EnhanceHtmlPageResult.Success) {
+			if (enhanceResult != UserSelection.UserSelectionHtmlPageEnhancer.EnhanceHtmlPageResult.Ok) {
 				Response.Output.Write ("<html><head></head><body><p>Es ist ein Fehler aufgetreten: " + logMessage + "</p></body></html>");
 				return;
 			}
