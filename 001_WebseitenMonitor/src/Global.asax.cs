@@ -58,7 +58,8 @@ namespace WebseitenMonitor
 			if (ha.Request.IsAuthenticated && ha.User.Identity is FormsIdentity) 
 			{
 				fi = (FormsIdentity) ha.User.Identity; 
-				UserDataWrapper udw = new UserDataWrapper(fi.Name);
+				// Ticket.Name: fi.Name binds to ClaimsIdentity.Name, which Mono's FormsIdentity lacks.
+				UserDataWrapper udw = new UserDataWrapper(fi.Ticket.Name);
 				ha.Context.User = new GenericPrincipal(fi, udw.Roles);
 			}		
 		}

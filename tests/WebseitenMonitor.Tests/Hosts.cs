@@ -132,7 +132,7 @@ namespace WebseitenMonitor.Tests
 			string run = Path.Combine(Work, "pages-run");
 			Directory.CreateDirectory(run);
 			string conf = Path.Combine(run, "nginx.conf");
-			File.WriteAllText(conf, "daemon off; worker_processes 1; pid " + run + "/nginx.pid; error_log " + run + "/error.log;\n"
+			File.WriteAllText(conf, "daemon off; master_process off; pid " + run + "/nginx.pid; error_log " + run + "/error.log;\n"
 				+ "events { worker_connections 64; }\nhttp { access_log off; client_body_temp_path " + run + "/body; include /etc/nginx/mime.types;\n"
 				+ "server { listen 127.0.0.1:" + PagesPort + "; root " + PagesDir + "; } }\n");
 			start("nginx", "-c " + conf, PagesPort);
@@ -156,7 +156,7 @@ namespace WebseitenMonitor.Tests
 			string run = Path.Combine(Work, "site-run");
 			Directory.CreateDirectory(run);
 			string conf = File.ReadAllText(Path.Combine(Repo, "001_WebseitenMonitor/nginx.conf"))
-				.Replace("SITE_DIR", siteDir).Replace("RUN_DIR", run).Replace("FCGI_PORT", FcgiPort.ToString()).Replace("PORT", SitePort.ToString());
+				.Replace("SITE_DIR", siteDir).Replace("RUN_DIR", run).Replace("FCGI_PORT", FcgiPort.ToString()).Replace("PORT", SitePort.ToString()).Replace("daemon off;", "daemon off;\nmaster_process off;");
 			File.WriteAllText(Path.Combine(run, "nginx.conf"), conf);
 			start("fastcgi-mono-server4", "/applications=/:" + siteDir + " /socket=tcp:127.0.0.1:" + FcgiPort, FcgiPort);
 			start("nginx", "-c " + Path.Combine(run, "nginx.conf"), SitePort);

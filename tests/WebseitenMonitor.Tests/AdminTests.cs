@@ -1,0 +1,92 @@
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace WebseitenMonitor.Tests
+{
+	/// <summary>Login and the admin pages, through HTTP against the started site.</summary>
+	public class AdminTests
+	{
+		static WebFormsClient admin()
+		{
+			Hosts.StartSite();
+			WebFormsClient c = new WebFormsClient();
+			c.Login("Administrator", "admin4wsm");
+			return c;
+		}
+
+		/// <summary>The id of the list entry with this name, or null.</summary>
+		static string id(WebFormsClient c, string name)
+		{
+			Match m = Regex.Match(c.Html, "<option[^>]*value=\"(\\d+)\"[^>]*>" + name + "</option>");
+			return m.Success ? m.Groups[1].Value : null;
+		}
+
+		/// <summary>The entries of the drop-down list with this id.</summary>
+		static string list(WebFormsClient c, string listId)
+		{
+			return Regex.Match(c.Html, "id=\"" + listId + "\">(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
+		}
+
+		[Fact]
+		public void AdminLandsOnUserManagementCannotDeleteLastAdminAndLogsOut()
+		{
+			WebFormsClient c = admin();
+			Assert.EndsWith("/Admin/UserManagement_Main.aspx", c.Url);
+			Assert.Contains(">Administrator<", list(c, "AdminList"));
+			Assert.Matches("name=\"DeleteAdminButton\"[^>]*disabled", c.Html);
+
+			c.Submit("LogoutButton");
+			Assert.EndsWith("/Login.aspx", c.Url);
+			c.Get("Admin/UserManagement_Main.aspx");
+			Assert.Contains("/Login.aspx?ReturnUrl=", c.Url);
+		}
+
+		[Fact]
+		public void AdminAddsEditsAndDeletesUsersAndAdmins()
+		{
+			WebFormsClient c = admin();
+			c.Submit("NewUserButton");
+			c.Submit("CreateButton", "NameTextBox", "admtUser", "PasswdTextBox", "pw1", "PasswdConfirmTextBox", "pw2");
+			Assert.Contains("Das eingegebene Passwort stimmt mit dessen Wiederholung nicht überein!", c.Html);
+			c.Submit("CreateButton", "NameTextBox", "admtUser", "PasswdTextBox", "pw1", "PasswdConfirmTextBox", "pw1");
+			c.Submit("NewAdminButton");
+			c.Submit("CreateButton", "NameTextBox", "admtAdmin", "PasswdTextBox", "pw1", "PasswdConfirmTextBox", "pw1");
+			Assert.Contains(">admtUser<", list(c, "UserList"));
+			Assert.Contains(">admtAdmin<", list(c, "AdminList"));
+			Assert.DoesNotMatch("name=\"DeleteAdminButton\"[^>]*disabled", c.Html);
+
+			c.Submit("EditUserButton", "UserList", id(c, "admtUser"));
+			Assert.Contains("value=\"admtUser\"", c.Html);
+			c.Submit("ChangeButton", "NameTextBox", "admtUser2", "PasswdTextBox", "pw3", "PasswdConfirmTextBox", "pw3");
+			Assert.Null(id(c, "admtUser"));
+
+			WebFormsClient user = new WebFormsClient();
+			user.Login("admtUser2", "pw3");
+			Assert.EndsWith("/User/MainFrameset.aspx", user.Url);
+
+			c.Submit("DeleteUserButton", "UserList", id(c, "admtUser2"));
+			c.Submit("DeleteAdminButton", "AdminList", id(c, "admtAdmin"));
+			Assert.Null(id(c, "admtUser2"));
+			Assert.Null(id(c, "admtAdmin"));
+			Assert.NotNull(id(c, "Administrator"));
+		}
+
+		[Fact]
+		public void LoginGivesMessagesForWrongPasswordAndEmptyFieldsAndLogsThem()
+		{
+			Hosts.StartSite();
+			WebFormsClient c = new WebFormsClient();
+			c.Login("Administrator", "wrong");
+			Assert.Contains("Benutzername oder Passwort ung&uuml;ltig!", c.Html);
+			c.Login("", "x");
+			Assert.Contains("Es wurde kein Benutzername eingegeben!", c.Html);
+			c.Login("Administrator", "");
+			Assert.Contains("Es wurde kein Passwort eingegeben!", c.Html);
+
+			string config = File.ReadAllText(Path.Combine(Hosts.Work, "WebseitenMonitor/Web.config"));
+			string log = Regex.Match(config, "<param name=\"File\" value=\"([^\"]*)\"").Groups[1].Value;
+			Assert.Contains("Authentication was negative for user: \"Administrator\".", File.ReadAllText(log));
+		}
+	}
+}
