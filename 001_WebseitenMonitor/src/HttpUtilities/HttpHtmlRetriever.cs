@@ -106,7 +106,8 @@ namespace WebseitenMonitor.HttpUtilities
 			System.IO.TextReader sourceReader;
 			RetrieveResult rResult = Retrieve(sourceUrl, out sourceReader, out errorMsg);
 			if(sourceReader != null) try {
-				sourceString = sourceReader.ReadToEnd(); }
+				sourceString = sourceReader.ReadToEnd();
+				sourceReader.Close(); }
 			catch {
 				errorMsg =
 					"Response-Text konnte nicht erfolgreich ausgelesen werden.";

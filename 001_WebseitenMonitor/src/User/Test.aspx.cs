@@ -50,10 +50,18 @@ namespace WebseitenMonitor.User
 
 		protected void retrieveUserDefinedMessage(object sender, System.EventArgs e)
 		{
+			string htmlPart, scanPart;
+			UserDefinedMessageObservation.PreviewResult res = UserDefinedMessageObservation.GetPreview(urlTextBox.Text, true,
+				regexTextBox.Text, messageTemplateTextBox.Text, "-", out htmlPart, out scanPart);
+			resultLabel.Text = (res == UserDefinedMessageObservation.PreviewResult.Ok ? htmlPart : "Fehler: " + res);
 		}
 
 		protected void selectUserSelectedElements(object sender, System.EventArgs e)
 		{
+			string htmlPart, scanPart;
+			UserDefinedMessageObservation.PreviewResult res = UserDefinedMessageObservation.GetPreview(urlUserSelectTextBox.Text, false,
+				null, null, selectionPathTextBox.Text, out htmlPart, out scanPart);
+			selectionResultLabel.Text = (res == UserDefinedMessageObservation.PreviewResult.Ok ? htmlPart : "Fehler: " + res);
 		}
 
 		protected void logRetrievedWebPage(object sender, System.EventArgs e){

@@ -6,10 +6,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 
 using WebseitenMonitor.DataAccess;
-using WebseitenMonitor.DataManipulation.VersionControl;
 using WebseitenMonitor.DomainObjects;
-using WebseitenMonitor.Event;
-using WebseitenMonitor.Log;
 
 namespace WebseitenMonitor.User.Change {
 	public class TestByLog : System.Web.UI.Page {
@@ -24,6 +21,14 @@ namespace WebseitenMonitor.User.Change {
 		}
 	
 		protected void logTree(object sender, EventArgs e) {
+			DomainObjects.Behaviour.ChangeObservation observation = new DomainObjects.Behaviour.ChangeObservation(0, "TestByLog",
+				new Uri(urlTextBox.Text), Convert.ToInt32(depthTextBox.Text));
+			string message;
+			if (observation.Check(0, out message) == DomainObjects.Behaviour.CheckResult.Ok) {
+				observation.logObservedDocumentTree(observation.RootDocument);
+				responseLabel.Text = "Der Dokumentenbaum wurde ins Log geschrieben.";
+			} else
+				responseLabel.Text = "Fehler: " + message;
 		}
 
 		protected override void OnInit(EventArgs e) {

@@ -8,10 +8,7 @@ using System.Data.SqlClient;
 using log4net;
 
 // Zugehörigkeit:
-using WebseitenMonitor.Event; // Ereignis-Eigenschaften
 using WebseitenMonitor.User.Select;
-using WebseitenMonitor.Meta;
-using WebseitenMonitor.SiteModel;
 using WebseitenMonitor.DataAccess;
 
 
@@ -51,6 +48,17 @@ namespace WebseitenMonitor.User.Select {
 
 
 		protected void selectUserSelectedElements(Object sender, EventArgs e) {
+			// the selection applied to the page source it was made on, as the graphical wizard does
+			DomainObjects.Behaviour.UserDefinedMessageObservation observation;
+			string errorMsg;
+			if (DomainObjects.Behaviour.UserDefinedMessageObservation.CreateUserDefinedMessageObservation("Test",
+				new Uri((string)Session ["SelectedPageURL"]), 0, null, null, (string)Session ["SelectionPath"],
+				(string)Session ["NewObservationHtmlText"], DomainObjects.Behaviour.UserDefinedMessageObservation.ServerSearchDirection.Left,
+				out observation, out errorMsg) == DomainObjects.Behaviour.UserDefinedMessageObservation.CreateUserDefinedMessageObservationResult.Ok) {
+				serverSelectionStringLabel.Text = observation.SelectedElementsPositionDescriptor;
+				selectionResultLabel.Text = observation.ResultText;
+			} else
+				selectionResultLabel.Text = errorMsg;
 		}
 
 		protected override void OnInit(EventArgs e) {
