@@ -96,7 +96,7 @@ namespace WebseitenMonitor.DataAccess
                                 "(Kind,Name,Url,ChangeState,Fk_Categories) " +
                                 "VALUES (@KIND,@NAME,@URL,@CHANGESTATE,@FKCATEGORIES);" +
                                 "SELECT SCOPE_IDENTITY() AS [SCOPE_IDENTITY]";
-        command.Parameters.Add(new SqlParameter("@KIND", (int) ObservationKind.ChangeObservation));
+        command.Parameters.Add(new SqlParameter("@KIND", (object) (int) ObservationKind.ChangeObservation));
         command.Parameters.Add(new SqlParameter("@NAME", name));
         command.Parameters.Add(new SqlParameter("@URL", url.ToString()));
         // A new entry always starts in the Init state. LoadChangeObservation and the update
@@ -221,7 +221,7 @@ namespace WebseitenMonitor.DataAccess
                                               "CheckCounterTimeStamp = @TIMESTAMP , " +
                                               "ChangeState = @STATE " +
                               "WHERE Id = @ID";
-        command.Parameters.Add(new SqlParameter("@KIND", (int) ObservationKind.ChangeObservation));
+        command.Parameters.Add(new SqlParameter("@KIND", (object) (int) ObservationKind.ChangeObservation));
         command.Parameters.Add(new SqlParameter("@NAME", chObs.Name));
         command.Parameters.Add(new SqlParameter("@URL", chObs.Url.ToString()));
 

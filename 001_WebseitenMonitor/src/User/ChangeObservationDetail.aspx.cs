@@ -275,6 +275,7 @@ namespace WebseitenMonitor.User {
 											ObservedDocumentsTree updatedObsTree = new ObservedDocumentsTree(changeObs);
 											
 											Session["ObservedDocumentsTree"] = updatedObsTree;
+											FilterChanged(sender, args);
 											initGeneralPropertiesView(updatedObsTree);
 											break;
 

@@ -143,7 +143,7 @@ namespace WebseitenMonitor.User {
 							Response.Redirect("./ErrorPage.aspx");
 							return;
 							
-						case ChangeObservation.ChangePropertiesEnum.Success:
+						case ChangeObservation.ChangePropertiesEnum.Change:
 							switch ( ChangeObservationsMediator.UpdateChangedPropertiesChangeObservation(changeObs, out message) ) {
 
 								case ChangeObservationsMediator.UpdateResult.Ok:
