@@ -71,8 +71,8 @@ namespace WebseitenMonitor.Ui {
 				this.url = url;
 				this.changeState = changeState;
 				viewState = ViewEnum.Closed;
-				// Starts empty so that the aggregation holds only this node's own state plus,
-				// later, the states of its direct children.
+				// Starts empty so that the aggregation holds this node's own state plus, later,
+				// the aggregations of its children, i.e. the states of all its descendants.
 				changeStateAggregation = 0;
 				ObservedDocumentsTree.aggregateChangeStateAggregation(changeState, ref changeStateAggregation);
 				isLeaf = true;
@@ -181,10 +181,7 @@ namespace WebseitenMonitor.Ui {
 					}
 					if (childDoc != null) {
 						rootDocument.childDocuments.Add(childDoc);
-						// Only direct children's own states are added, not their aggregations, so
-						// a parent stays hidden by the filter when the only match lies two or more
-						// levels down.
-						aggregateChangeStateAggregation(childDoc.changeState, ref rootDocument.changeStateAggregation);
+						rootDocument.changeStateAggregation |= childDoc.changeStateAggregation;
 					}
 				}
 				// Registered even when the child list ends up empty, but isLeaf stays true then,
@@ -217,7 +214,7 @@ namespace WebseitenMonitor.Ui {
 					  }
 					  if (childDoc != null) {
 						  obsDoc.childDocuments.Add(childDoc);
-						  aggregateChangeStateAggregation(childDoc.changeState, ref obsDoc.changeStateAggregation);
+						  obsDoc.changeStateAggregation |= childDoc.changeStateAggregation;
 					  }
 				  }
 				NonLeafDocumentHashtable.Add(obsDoc.id, obsDoc);

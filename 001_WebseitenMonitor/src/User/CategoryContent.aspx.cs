@@ -458,14 +458,17 @@ namespace WebseitenMonitor.User
 						anyProblem = true;
 						problemReport.Append("Der Beobachtungskanl namens \"" + item.Name + "\" konnte nicht ordnungsgem&auml;&szlig; in die Datenbank geschrieben werden!<br>");
 					}
+					else
+					{
+						item.Date = observation.Date;
+						item.ChangeState = observation.ChangeState;
+					}
 				}
 				else
 				{
 					UserDefinedMessageObservationMediator.UpdateResult updateResult = UserDefinedMessageObservationMediator.UpdateCheckedUserDefinedMessageObservation((UserDefinedMessageObservation) observation, out message);
 					if(updateResult == UserDefinedMessageObservationMediator.UpdateResult.Ok)
 					{
-						// Only for message observations is the bound item updated with the new
-						// date and state, so a rebound grid shows them without rereading.
 						item.Date = observation.Date;
 						item.ChangeState = observation.ChangeState;
 					}

@@ -443,14 +443,14 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 			scanner.Init(text);
 
 			HtmlTagToken t = scanner.NextTag();
-			while (t.kind != HtmlTagToken.Kind.EOD) {
-				if (t.kind == HtmlTagToken.Kind.OpenTag && t.name.Equals("title")) {
+			while (t.kind != HtmlTagToken.eof) {
+				if (t.kind == HtmlTagToken.openingTag && t.name.Equals("title")) {
 					// The title is the raw text between the end of the title tag and the start of
 					// the next tag. If that next tag is not the closing title tag, scanning goes
 					// on from it.
 					int beginPos = t.endPos + 1;
 					t = scanner.NextTag();
-					if (t.kind == HtmlTagToken.Kind.CloseTag && t.name.Equals("title")) {
+					if (t.kind == HtmlTagToken.closingTag && t.name.Equals("title")) {
 						int endPos = t.beginPos;
 						string title = text.Substring(beginPos, endPos - beginPos);
 						return title;
@@ -478,15 +478,15 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 			scanner.Init(text);
 
 			HtmlTagToken t = scanner.NextTag();
-			while (t.kind != HtmlTagToken.Kind.EOD) {
-				if (t.kind == HtmlTagToken.Kind.OpenTag && t.name.Equals("a")) {
+			while (t.kind != HtmlTagToken.eof) {
+				if (t.kind == HtmlTagToken.openingTag && t.name.Equals("a")) {
 					HtmlTagAttributeScanner attrScanner = new HtmlTagAttributeScanner();
 					// The attribute scanner sees only the text of the opening tag, from its first
 					// to its last character.
 					attrScanner.Init(text.Substring(t.beginPos, t.endPos-t.beginPos+1));
 					HtmlTagAttributeToken attrT = attrScanner.NextAttribute();
 					bool foundHref = false;
-					while (attrT.kind != HtmlTagAttributeToken.Kind.EOD) {
+					while (attrT.kind != HtmlTagAttributeToken.eof) {
 						if (attrT.name.Equals("href")) {
 							foundHref = true;
 							break;
@@ -503,10 +503,12 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 						}
 						int beginLinkPos = t.endPos + 1;
 						t = scanner.NextTag();
-						// The link is kept only when the very next tag is the closing a tag, and
-						// its text is what lies in between. Otherwise the loop continues without
+						// The link text runs up to the next a tag, other tags included. The link is
+						// kept when that is the closing a tag. Otherwise the loop continues without
 						// advancing, so that tag is examined as a new candidate.
-						if (t.name.Equals("a") && t.kind == HtmlTagToken.Kind.CloseTag) {
+						while (t.kind != HtmlTagToken.eof && !t.name.Equals("a"))
+							t = scanner.NextTag();
+						if (t.name.Equals("a") && t.kind == HtmlTagToken.closingTag) {
 							int endLinkPos = t.beginPos;
 							ParsedLinkDescription linkDescr = new ParsedLinkDescription(
 								text.Substring(beginLinkPos, endLinkPos - beginLinkPos), absLinkUri);
