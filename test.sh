@@ -10,4 +10,4 @@ cleanup() {
 }
 cleanup
 trap cleanup EXIT
-MONO_IOMAP=all xvfb-run -a dotnet test tests/WebseitenMonitor.Tests/WebseitenMonitor.Tests.csproj -nologo "$@"
+MONO_IOMAP=all MONO_URI_DOTNETRELATIVEORABSOLUTE=true xvfb-run -a dotnet test tests/WebseitenMonitor.Tests/WebseitenMonitor.Tests.csproj -nologo "$@"

@@ -42,6 +42,14 @@ namespace WebseitenMonitor.Tests
 
 		static Hosts()
 		{
+			// Mono's System.Web, first used outside a web host, puts its own configuration system in
+			// place and App.config's appSettings vanish: keep the client one.
+			FieldInfo cs = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+			if (System.Configuration.ConfigurationManager.AppSettings != null && cs != null) {
+				object client = cs.GetValue(null);
+				System.Web.HttpUtility.HtmlEncode("");
+				cs.SetValue(null, client);
+			}
 			Directory.CreateDirectory(Work);
 			AppDomain.CurrentDomain.DomainUnload += delegate { stopAll(); };
 			AppDomain.CurrentDomain.ProcessExit += delegate { stopAll(); };
@@ -61,6 +69,7 @@ namespace WebseitenMonitor.Tests
 			psi.RedirectStandardOutput = true;
 			psi.RedirectStandardError = true;
 			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			psi.EnvironmentVariables["MONO_URI_DOTNETRELATIVEORABSOLUTE"] = "true";
 			Process p = Process.Start(psi);
 			p.OutputDataReceived += delegate {};
 			p.ErrorDataReceived += delegate {};
