@@ -238,7 +238,7 @@ namespace WebseitenMonitor.Tests
 				values[name] = attr(m.Value, "value") ?? (type == "checkbox" || type == "radio" ? "on" : "");
 			}
 			foreach (Match m in Regex.Matches(Html, "<textarea[^>]*>(.*?)</textarea>", RegexOptions.IgnoreCase | RegexOptions.Singleline))
-				values[attr(m.Value, "name")] = WebUtility.HtmlDecode(m.Groups[1].Value.StartsWith("\n") ? m.Groups[1].Value.Substring(1) : m.Groups[1].Value);
+				values[attr(m.Value, "name")] = WebUtility.HtmlDecode(Regex.Replace(m.Groups[1].Value, "^\r?\n", ""));
 			foreach (Match m in Regex.Matches(Html, "<select[^>]*>(.*?)</select>", RegexOptions.IgnoreCase | RegexOptions.Singleline)) {
 				Match sel = Regex.Match(m.Groups[1].Value, "<option[^>]*selected[^>]*>", RegexOptions.IgnoreCase);
 				if (!sel.Success) sel = Regex.Match(m.Groups[1].Value, "<option[^>]*>", RegexOptions.IgnoreCase);

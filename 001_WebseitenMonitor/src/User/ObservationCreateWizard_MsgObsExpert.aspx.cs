@@ -64,6 +64,7 @@ namespace WebseitenMonitor.User {
 				if (Session["CreateWizard_SearchPatternEnableChooseItem"] != null) 
 					SearchPatternEnabledCheckBox.Checked = (bool)Session["CreateWizard_SearchPatternEnableChooseItem"];
 				else SearchPatternEnabledCheckBox.Checked = true;
+				SearchPatternEnableChanged(this, EventArgs.Empty);
 				if (Session["CreateWizard_SearchPatternItem"] != null) 
 					SearchPatternTextBox.Text = (string)Session["CreateWizard_SearchPatternItem"];
 				else SearchPatternTextBox.Text = "";

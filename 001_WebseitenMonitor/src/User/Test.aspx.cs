@@ -87,6 +87,7 @@ namespace WebseitenMonitor.User
 			}
 			
 			string content = webPageReader.ReadToEnd();
+			webPageReader.Close();
 		
 			log.Debug(content);
 		}

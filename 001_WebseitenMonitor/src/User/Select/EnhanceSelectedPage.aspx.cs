@@ -98,6 +98,7 @@ namespace WebseitenMonitor.User.Select {
 
 
 			string sourceContents = sourceReader.ReadToEnd ();
+			sourceReader.Close ();
 
 			// Zuweisung von Auswahl-Funktionalität an Quellenbestandteile
 
