@@ -174,7 +174,7 @@ namespace WebseitenMonitorInstaller
 			this.WelcomeLabel.Font = new System.Drawing.Font("Microsoft Sans Serif", 11F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.WelcomeLabel.Location = new System.Drawing.Point(8, 8);
 			this.WelcomeLabel.Name = "WelcomeLabel";
-			this.WelcomeLabel.Size = new System.Drawing.Size(448, 16);
+			this.WelcomeLabel.Size = new System.Drawing.Size(448, 20);
 			this.WelcomeLabel.TabIndex = 0;
 			this.WelcomeLabel.Text = "Willkommen zur Installation der Webseiten-Monitor Applikation!";
 			this.WelcomeLabel.Click += new System.EventHandler(this.WelcomeLabel_Click);
@@ -865,11 +865,8 @@ namespace WebseitenMonitorInstaller
 						cmd.ExecuteNonQuery();
 						cmd = conn.CreateCommand();
 						stepIndicator = " [2] ";
-						// DROP DATABASE fails if no database of that name exists. With
-						// ClearExisting checked, which is the default, a first run that also
-						// creates a new database therefore stops at step [2].
 						cmd.CommandText = "DROP DATABASE " + quoteIdentifier(this.DbNameTextBox.Text);
-						cmd.ExecuteNonQuery();
+						try{ cmd.ExecuteNonQuery();}catch(System.Data.SqlClient.SqlException){}
 						cmd = conn.CreateCommand();
 						stepIndicator = " [3] ";
 						cmd.CommandText = "CREATE DATABASE " + quoteIdentifier(this.DbNameTextBox.Text);
@@ -888,36 +885,34 @@ namespace WebseitenMonitorInstaller
 						cmd = conn.CreateCommand();
 						stepIndicator = " [5] ";
 						// Tables are dropped child first, the reverse of the creation order below.
-						// A table still referenced by a foreign key cannot be dropped. Each DROP
-						// fails if its table is absent, and the whole setup stops with the step
-						// number shown.
+						// A table still referenced by a foreign key cannot be dropped.
 						cmd.CommandText = "DROP TABLE UserDefinedMessageObservations";
-						cmd.ExecuteNonQuery();
+						try{ cmd.ExecuteNonQuery();}catch(System.Data.SqlClient.SqlException){}
 
 						cmd = conn.CreateCommand();
 						stepIndicator = " [6] ";
 						cmd.CommandText = "DROP TABLE ObservedDocuments";
-						cmd.ExecuteNonQuery();
+						try{ cmd.ExecuteNonQuery();}catch(System.Data.SqlClient.SqlException){}
 
 						cmd = conn.CreateCommand();
 						stepIndicator = " [7] ";
 						cmd.CommandText = "DROP TABLE ChangeObservations";
-						cmd.ExecuteNonQuery();
+						try{ cmd.ExecuteNonQuery();}catch(System.Data.SqlClient.SqlException){}
 
 						cmd = conn.CreateCommand();
 						stepIndicator = " [8] ";
 						cmd.CommandText = "DROP TABLE Observations";
-						cmd.ExecuteNonQuery();
+						try{ cmd.ExecuteNonQuery();}catch(System.Data.SqlClient.SqlException){}
 
 						cmd = conn.CreateCommand();
 						stepIndicator = " [9] ";
 						cmd.CommandText = "DROP TABLE Categories";
-						cmd.ExecuteNonQuery();
+						try{ cmd.ExecuteNonQuery();}catch(System.Data.SqlClient.SqlException){}
 
 						cmd = conn.CreateCommand();
 						stepIndicator = " [10] ";
 						cmd.CommandText = "DROP TABLE Users";
-						cmd.ExecuteNonQuery();
+						try{ cmd.ExecuteNonQuery();}catch(System.Data.SqlClient.SqlException){}
 					}
 				}
 				else
@@ -1054,9 +1049,9 @@ CREATE TABLE UserDefinedMessageObservations
 					cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@LoginName",this.AppUserIdTextBox.Text));
 					cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Passwd",this.AppPasswdTextBox.Text));
 					cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@DefDb",this.DbNameTextBox.Text));
-					// sp_addlogin errors are swallowed so that a login left over from an earlier
-					// run does not abort the install. Any other sp_addlogin error is hidden too,
-					// and then surfaces at sp_adduser.
+					// sp_addlogin and sp_adduser errors are swallowed so that a login or database user
+					// left over from an earlier run does not abort the install. Any other error of
+					// theirs is hidden too, and then surfaces at sp_changeobjectowner.
 					try
 					{
 						cmd.ExecuteNonQuery();
@@ -1067,7 +1062,7 @@ CREATE TABLE UserDefinedMessageObservations
 					stepIndicator = " [22] ";
 					cmd.CommandText = "EXEC sp_adduser @LoginName";
 					cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@LoginName",this.AppUserIdTextBox.Text));
-					cmd.ExecuteNonQuery();
+					try{ cmd.ExecuteNonQuery();}catch(System.Data.SqlClient.SqlException){}
 
 					// Each of the six tables is handed to the application login in turn. A table
 					// created above but left out of this list would stay owned by the installing
