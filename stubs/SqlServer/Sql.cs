@@ -159,7 +159,7 @@ partial class Session
 			string name = Name(m.Groups[1].Value);
 			lock (Databases.Sessions) {
 				string real = Databases.Find(name) ?? throw new SqlError(3701, "Cannot drop the database '" + name + "', because it does not exist or you do not have permission.");
-				if (Databases.Sessions.Any(x => Same(x.dbName, real))) throw new SqlError(3702, "Cannot drop database \"" + real + "\" because it is currently in use.");
+				if (Databases.Sessions.Any(x => Same(x.dbName, real) && !x.Gone)) throw new SqlError(3702, "Cannot drop database \"" + real + "\" because it is currently in use.");
 				File.Delete(Path.Combine(Program.DataDir, real + ".db"));
 			}
 		} else if ((m = Regex.Match(s, @"^EXEC(UTE)?\s+(\w+)\s*(.*)$", IC)).Success) {

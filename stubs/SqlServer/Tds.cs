@@ -17,6 +17,9 @@ partial class Session
 
 	public Session(TcpClient c) { client = c; client.NoDelay = true; net = c.GetStream(); }
 
+	// the client has closed the connection, though this session's thread may not have ended yet
+	internal bool Gone => client.Client.Poll(0, SelectMode.SelectRead) && client.Available == 0;
+
 	public void Run()
 	{
 		lock (Databases.Sessions) Databases.Sessions.Add(this);
