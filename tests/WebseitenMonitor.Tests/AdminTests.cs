@@ -1,4 +1,5 @@
 using System.IO;
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -70,6 +71,14 @@ namespace WebseitenMonitor.Tests
 			Assert.Null(id(c, "admtUser2"));
 			Assert.Null(id(c, "admtAdmin"));
 			Assert.NotNull(id(c, "Administrator"));
+		}
+
+		[Fact]
+		public void LoginPageDeclaresUtf8()
+		{
+			Hosts.StartSite();
+			using (WebResponse r = WebRequest.Create(Hosts.SiteUrl + "/Login.aspx").GetResponse())
+				Assert.Equal("text/html; charset=utf-8", r.ContentType);
 		}
 
 		[Fact]
