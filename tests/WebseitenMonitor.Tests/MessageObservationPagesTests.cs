@@ -185,11 +185,13 @@ namespace WebseitenMonitor.Tests
 		public void SelectPageAndSelectionResultPageShowTheSelection()
 		{
 			WebFormsClient c = login();
+			// a graphical wizard left on its selection page does not turn this selection into an observation
+			wizard(c, "Abgebrochen", page("price.html"), true);
 			c.Get("User/Select/SelectPage.aspx");
 			c.Submit("showButton", "urlTextBox", page("price.html"));
 			Assert.Contains("<FORM name=\"wsmSelectionForm\"", c.Html);
-			c.Html = c.Html.Replace("User/UserDefinedObservationSelectTarget.aspx", "User/Select/SelectionResultPage.aspx");
 			c.Submit(null, "selectionPath", "0;1;p,b,0,1;>");
+			Assert.Contains("Select/SelectionResultPage.aspx", c.Url);
 			Assert.Equal("0;1;p,b,0,1;>", label(c.Html, "selectionStringLabel"));
 			c.Submit("selectButton");
 			Assert.Equal("0;1;p,l,0,1;>", label(c.Html, "serverSelectionStringLabel"));

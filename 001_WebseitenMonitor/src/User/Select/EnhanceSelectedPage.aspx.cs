@@ -81,8 +81,8 @@ namespace WebseitenMonitor.User.Select {
 						+ "/" // Application ressources are assumed to be located directly under MyApplication.
 					)
 					,
-					// name of file relative to the base URI:
-					"./User/UserDefinedObservationSelectTarget.aspx"
+					// name of file relative to the base URI: the wizard's target while it makes an observation, else the selection's test page
+					Session ["NewObservationName"] != null ? "./User/UserDefinedObservationSelectTarget.aspx" : "./User/Select/SelectionResultPage.aspx"
 				);
 
 				absoluteApplicationroot = absoluteApplicationrootUri.AbsoluteUri;

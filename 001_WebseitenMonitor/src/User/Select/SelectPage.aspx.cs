@@ -22,6 +22,8 @@ namespace WebseitenMonitor.User.Select {
 		protected void showSelectionMode(Object sender, EventArgs args) {
 			// Bereitstellung der ausgewählten Seitenreferenz
 			Session.Add ("SelectedPageURL", urlTextBox.Text);
+			// no observation is made from here: a name left by an abandoned wizard must not make it one
+			Session.Remove ("NewObservationName");
 
 			Response.Redirect ("./EnhanceSelectedPage.aspx", false);
 		}
