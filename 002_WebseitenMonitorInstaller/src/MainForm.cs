@@ -1026,13 +1026,15 @@ CREATE TABLE UserDefinedMessageObservations
 
 				cmd = conn.CreateCommand();
 				stepIndicator = " [20] ";
-				// Seeds the default administrator. PwdHash holds the MD5 hex string from
-				// HashPasswordForStoringInConfigFile, which is 32 characters and fits
-				// nvarchar(50). Role must fit nvarchar(15).
+				// Seeds the default administrator. PwdHash holds "salt:hash" in base64, a random salt
+				// and PBKDF2 (HMAC-SHA256) as the site's PasswordUtils writes and checks it; its 49
+				// characters fit nvarchar(50). Role must fit nvarchar(15).
 				cmd.CommandText = "INSERT INTO Users (LoginName, PwdHash, Role) VALUES(@LoginName,@PwdHash,@Role);";
 				cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@LoginName",AdministratorDefaultUserId));
-				cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@PwdHash",
-					System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(AdministratorDefaultPasswd,"MD5")));
+				byte[] salt = new byte[16];
+				new System.Security.Cryptography.RNGCryptoServiceProvider().GetBytes(salt);
+				cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@PwdHash", Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(
+					new System.Security.Cryptography.Rfc2898DeriveBytes(AdministratorDefaultPasswd, salt, 100000, System.Security.Cryptography.HashAlgorithmName.SHA256).GetBytes(18))));
 				cmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Role",AdministratorDefaultRole));
 				cmd.ExecuteNonQuery();
 

@@ -1,6 +1,10 @@
+using System.Configuration;
+using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Web.Security;
+using WebseitenMonitor.DataAccess;
 using Xunit;
 
 namespace WebseitenMonitor.Tests
@@ -48,6 +52,9 @@ namespace WebseitenMonitor.Tests
 		{
 			WebFormsClient c = admin();
 			c.Submit("NewUserButton");
+			c.Submit("CreateButton", "NameTextBox", "admtEmpty", "PasswdTextBox", "", "PasswdConfirmTextBox", "");
+			Assert.Contains("Es muss ein Passwort angegeben werden!", c.Html);
+			Assert.EndsWith("/Admin/UserManagement_AddUser.aspx", c.Url);
 			c.Submit("CreateButton", "NameTextBox", "admtUser", "PasswdTextBox", "pw1", "PasswdConfirmTextBox", "pw2");
 			Assert.Contains("Das eingegebene Passwort stimmt mit dessen Wiederholung nicht überein!", c.Html);
 			c.Submit("CreateButton", "NameTextBox", "admtUser", "PasswdTextBox", "pw1", "PasswdConfirmTextBox", "pw1");
@@ -59,6 +66,9 @@ namespace WebseitenMonitor.Tests
 
 			c.Submit("EditUserButton", "UserList", id(c, "admtUser"));
 			Assert.Contains("value=\"admtUser\"", c.Html);
+			c.Submit("ChangeButton", "NameTextBox", "admtUserLongName", "PasswdTextBox", "pw3", "PasswdConfirmTextBox", "pw3");
+			Assert.Contains("Der Benutzername darf maximal 15 Zeichen umfassen!", c.Html);
+			Assert.DoesNotContain("Problem beim Datenbankzugriff", c.Html);
 			c.Submit("ChangeButton", "NameTextBox", "admtUser2", "PasswdTextBox", "pw3", "PasswdConfirmTextBox", "pw3");
 			Assert.Null(id(c, "admtUser"));
 
@@ -70,7 +80,45 @@ namespace WebseitenMonitor.Tests
 			c.Submit("DeleteAdminButton", "AdminList", id(c, "admtAdmin"));
 			Assert.Null(id(c, "admtUser2"));
 			Assert.Null(id(c, "admtAdmin"));
+			Assert.Null(id(c, "admtEmpty"));
 			Assert.NotNull(id(c, "Administrator"));
+		}
+
+		[Fact]
+		public void PasswordsAreStoredSaltedAndUnsaltedHashesStillLogIn()
+		{
+			Hosts.StartSite();
+			string msg;
+			Assert.Equal(UsersMediator.WriteResult.Ok, UsersMediator.CreateNewUser("saltA", "same4pw", "users", out msg));
+			Assert.Equal(UsersMediator.WriteResult.Ok, UsersMediator.CreateNewUser("saltB", "same4pw", "users", out msg));
+			using (SqlConnection conn = new SqlConnection(ConfigurationManager.AppSettings["DbConnectionString"])) {
+				conn.Open();
+				SqlCommand cmd = conn.CreateCommand();
+				cmd.CommandText = "SELECT PwdHash FROM Users WHERE LoginName = @n";
+				cmd.Parameters.AddWithValue("@n", "saltA");
+				string a = (string) cmd.ExecuteScalar();
+				cmd.Parameters[0].Value = "saltB";
+				string b = (string) cmd.ExecuteScalar();
+				cmd.Parameters[0].Value = "Administrator";
+				string admin = (string) cmd.ExecuteScalar();
+				Assert.NotEqual(a, b);
+				Assert.NotEqual(FormsAuthentication.HashPasswordForStoringInConfigFile("same4pw", "MD5"), a);
+				Assert.NotEqual(FormsAuthentication.HashPasswordForStoringInConfigFile("admin4wsm", "MD5"), admin);
+				// a user stored with the earlier unsalted hash
+				cmd.CommandText = "INSERT INTO Users (LoginName, PwdHash, Role) VALUES (@n, @h, 'users')";
+				cmd.Parameters[0].Value = "md5user";
+				cmd.Parameters.AddWithValue("@h", FormsAuthentication.HashPasswordForStoringInConfigFile("old4pw", "MD5"));
+				cmd.ExecuteNonQuery();
+			}
+			WebFormsClient c = new WebFormsClient();
+			c.Login("saltB", "same4pw");
+			Assert.EndsWith("/User/MainFrameset.aspx", c.Url);
+			c = new WebFormsClient();
+			c.Login("md5user", "old4pw");
+			Assert.EndsWith("/User/MainFrameset.aspx", c.Url);
+			c = new WebFormsClient();
+			c.Login("saltB", "other");
+			Assert.Contains("Benutzername oder Passwort ung&uuml;ltig!", c.Html);
 		}
 
 		[Fact]

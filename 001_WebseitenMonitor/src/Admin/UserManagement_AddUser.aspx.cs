@@ -35,6 +35,9 @@ namespace WebseitenMonitor.Admin {
 		}
 	
 		protected void CreateButtonClicked(object sender, EventArgs args) {
+			if (!Page.IsValid)
+				return;
+
 			if (PasswdTextBox.Text != PasswdConfirmTextBox.Text)
 				ErrorLabel.Text = "Das eingegebene Passwort stimmt mit dessen Wiederholung nicht überein!";
 	

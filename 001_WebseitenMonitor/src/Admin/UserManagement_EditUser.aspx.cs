@@ -24,6 +24,10 @@ namespace WebseitenMonitor.Admin {
 		protected System.Web.UI.WebControls.Label ErrorLabel;
 	
 		private void Page_Load(object sender, EventArgs e) {
+			if (Session ["EditUser_Id"] == null) {
+				Response.Redirect ("./UserManagement_Main.aspx");
+				return;
+			}
 			if (!IsPostBack) {
 				NameTextBox.Text = (string)Session ["EditUser_Name"];
 				IdLabel.Text = ((int)Session ["EditUser_Id"]).ToString ();
@@ -68,6 +72,9 @@ namespace WebseitenMonitor.Admin {
 		}
 	
 		protected void ChangeButtonClicked(Object sender, EventArgs args) {
+			if (!Page.IsValid)
+				return;
+
 			if (PasswdTextBox.Text != PasswdConfirmTextBox.Text)
 				ErrorLabel.Text = "Das eingegebene Passwort stimmt mit dessen Wiederholung nicht überein!";
 	

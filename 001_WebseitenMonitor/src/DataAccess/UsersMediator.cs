@@ -5,8 +5,8 @@ namespace WebseitenMonitor.DataAccess
 	using System.Configuration;
 	using System.Data;
 	using System.Data.SqlClient;
-	using System.Web.Security;
 	using log4net;
+	using WebseitenMonitor.Security;
 
 	public class UsersMediator
 	{
@@ -49,7 +49,7 @@ namespace WebseitenMonitor.DataAccess
 			} //end if
 
 			//hash password
-			string passwdHash = FormsAuthentication.HashPasswordForStoringInConfigFile(passwd, "MD5");
+			string passwdHash = PasswordUtils.GeneratePasswordHashString(passwd);
 
 			if (passwdHash.Length > 50)
 			{
@@ -125,7 +125,7 @@ namespace WebseitenMonitor.DataAccess
 			} //end if
 
 			//hash password
-			string passwdHash = FormsAuthentication.HashPasswordForStoringInConfigFile(passwd, "md5");
+			string passwdHash = PasswordUtils.GeneratePasswordHashString(passwd);
 
 			if (passwdHash.Length > 50)
 			{

@@ -62,7 +62,7 @@ namespace WebseitenMonitor.Security
 					return AuthenticationResult.Error;
 				} // end if
 				
-				if(PasswordUtils.GeneratePasswordHashString(password).Equals(pwdHash)) // Username/pwd ok...
+				if(PasswordUtils.VerifyPassword(password, pwdHash)) // Username/pwd ok...
 				{
 					string[] userRolesArray;
                     if(role != null)
