@@ -56,6 +56,13 @@ namespace WebseitenMonitor.Tests
 
 		static string label(string html, string id) { return Regex.Match(html, "id=\"" + id + "\"[^>]*>([^<]*)").Groups[1].Value; }
 
+		/// <summary>The HTML that the element with this id shows in its sandboxed frame, or null where it holds no such frame.</summary>
+		static string frame(string html, string id)
+		{
+			Match m = Regex.Match(html, "id=\"" + id + "\"[^>]*><iframe sandbox=\"\" srcdoc=\"([^\"]*)\"></iframe>");
+			return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
+		}
+
 		[Fact]
 		public void ExpertModeCreatesObservationAndValidatorsRejectBrokenInput()
 		{
@@ -86,7 +93,7 @@ namespace WebseitenMonitor.Tests
 			Assert.Contains("disabled=\"disabled\" id=\"SearchPatternTextBox\"", c.Html);
 			c.Submit("CreateButton", "SelectedElementsPositionDescriptorTextBox", "0;1;p,b,0,1;>");
 			c.Submit("CheckButton");
-			Assert.Contains("<span id=\"ResultTextLabel\"><p>Preis 42 EUR</p></span>", c.Html);
+			Assert.Equal("<p>Preis 42 EUR</p>", frame(c.Html, "ResultTextLabel"));
 		}
 
 		[Fact]
@@ -98,13 +105,13 @@ namespace WebseitenMonitor.Tests
 			create(c, "Geprueft", page("check.html"));
 			c.Submit("CheckButton");
 			Assert.Equal("Neu", label(c.Html, "ChangeStateLabel"));
-			Assert.Equal("Neu: 42", label(c.Html, "ResultTextLabel"));
+			Assert.Equal("Neu: 42", frame(c.Html, "ResultTextLabel"));
 			c.Submit("CheckButton");
 			Assert.Equal("Unver&auml;ndert", label(c.Html, "ChangeStateLabel"));
 			File.WriteAllText(file, "<html><body><h1>Angebot</h1><p>Preis 43 EUR</p><p>Ende</p></body></html>");
 			c.Submit("CheckButton");
 			Assert.Equal("Ver&auml;ndert", label(c.Html, "ChangeStateLabel"));
-			Assert.Equal("Neu: 43", label(c.Html, "ResultTextLabel"));
+			Assert.Equal("Neu: 43", frame(c.Html, "ResultTextLabel"));
 		}
 
 		[Fact]
@@ -115,7 +122,7 @@ namespace WebseitenMonitor.Tests
 			c.Submit("SettingsButton");
 			Assert.Contains("UserDefinedMessageObservationEditProperties.aspx", c.Url);
 			c.Submit("PreviewButton");
-			Assert.Equal("Neu: 42", label(c.Html, "PreviewHtmlLabel"));
+			Assert.Equal("Neu: 42", frame(c.Html, "PreviewHtmlLabel"));
 			Assert.DoesNotContain("id=\"PreviewTextTextBox\"", c.Html);
 			c.PostBack("TextPreviewRadioButton", "", "PreviewMode", "TextPreviewRadioButton");
 			Assert.Equal("Neu: 42", label(c.Html, "PreviewTextTextBox").Trim());
@@ -125,11 +132,34 @@ namespace WebseitenMonitor.Tests
 			Assert.Contains("disabled=\"disabled\" id=\"SearchPatternTextBox\"", c.Html);
 			c.Submit("PreviewButton");
 			Assert.Equal("&lt;p&gt;Preis 42 EUR&lt;/p&gt;", label(c.Html, "PreviewTextTextBox").Trim());
+			c.PostBack("HtmlPreviewRadioButton", "", "PreviewMode", "HtmlPreviewRadioButton");
+			Assert.Equal("<p>Preis 42 EUR</p>", frame(c.Html, "PreviewHtmlLabel"));
 			c.Submit("OkButton", "NameTextBox", "Umbenannt");
 			Assert.Contains("UserDefinedMessageObservationDetail.aspx", c.Url);
 			Assert.Equal("Umbenannt", label(c.Html, "NameLabel"));
 			c.Submit("CheckButton");
-			Assert.Contains("<p>Preis 42 EUR</p>", c.Html);
+			Assert.Equal("<p>Preis 42 EUR</p>", frame(c.Html, "ResultTextLabel"));
+		}
+
+		[Fact]
+		public void ObservationsOfAnotherUserAreNotShown()
+		{
+			WebFormsClient owner = login();
+			string ownCategory = category;
+			create(owner, "Eigen", page("price.html"));
+			string messageId = Regex.Match(owner.Get("User/CategoryContent.aspx?show=" + ownCategory), "UserDefinedMessageObservationDetail.aspx\\?show=(\\d+)").Groups[1].Value;
+			int changeId;
+			string msg;
+			Assert.Equal(ChangeObservationsMediator.WriteResult.Ok, ChangeObservationsMediator.WriteNewChangeObservation("Eigen2", new Uri(page("price.html")), int.Parse(ownCategory), 0, out changeId, out msg));
+
+			WebFormsClient other = login();
+			foreach (string detail in new string[] { "UserDefinedMessageObservationDetail.aspx?show=" + messageId, "ChangeObservationDetail.aspx?show=" + changeId }) {
+				other.Get("User/" + detail);
+				Assert.EndsWith("/User/ErrorPage.aspx", other.Url);
+				Assert.Contains("Es konnte kein Beobachtungskanal identifiziert werden.", other.Html);
+				Assert.DoesNotContain("Eigen", other.Html);
+				Assert.Contains(">Eigen", owner.Get("User/" + detail));
+			}
 		}
 
 		[Fact]
@@ -155,7 +185,7 @@ namespace WebseitenMonitor.Tests
 			Assert.Contains("<FORM name=\"wsmSelectionForm\" method=\"post\" action=\"" + Hosts.SiteUrl, c.Html);
 			c.Submit(null, "selectionPath", "0;1;h1,b,0,0;>1;1;p,b,0,1;>");
 			Assert.Contains("UserDefinedMessageObservationDetail.aspx", c.Url);
-			Assert.Contains("<span id=\"ResultTextLabel\"><h1>Angebot der Woche</h1><p>Preis 42 EUR</p></span>", c.Html);
+			Assert.Equal("<h1>Angebot der Woche</h1><p>Preis 42 EUR</p>", frame(c.Html, "ResultTextLabel"));
 			c.Submit("CheckButton");
 			Assert.Equal("Unver&auml;ndert", label(c.Html, "ChangeStateLabel"));
 			Assert.Contains("function wsmInitSelection", c.Get(script.Groups[1].Value));
@@ -167,9 +197,9 @@ namespace WebseitenMonitor.Tests
 			WebFormsClient c = login();
 			c.Get("User/Test.aspx");
 			c.Submit("retrieveButton", "urlTextBox", page("price.html"), "regexTextBox", "<p>Preis (?<n>\\d+)", "messageTemplateTextBox", "Neu: ${n}");
-			Assert.Equal("Neu: 42", label(c.Html, "resultLabel"));
+			Assert.Equal("Neu: 42", frame(c.Html, "resultLabel"));
 			c.Submit("selectButton", "urlUserSelectTextBox", page("price.html"), "selectionPathTextBox", "0;1;h1,b,0,0;>");
-			Assert.Contains("<span id=\"selectionResultLabel\"><h1>Angebot der Woche</h1></span>", c.Html);
+			Assert.Equal("<h1>Angebot der Woche</h1>", frame(c.Html, "selectionResultLabel"));
 		}
 
 		[Fact]
@@ -192,10 +222,11 @@ namespace WebseitenMonitor.Tests
 			Assert.Contains("<FORM name=\"wsmSelectionForm\"", c.Html);
 			c.Submit(null, "selectionPath", "0;1;p,b,0,1;>");
 			Assert.Contains("Select/SelectionResultPage.aspx", c.Url);
-			Assert.Equal("0;1;p,b,0,1;>", label(c.Html, "selectionStringLabel"));
+			Assert.Equal("0;1;p,b,0,1;&gt;", label(c.Html, "selectionStringLabel"));
 			c.Submit("selectButton");
+			Assert.Equal("0;1;p,b,0,1;&gt;", label(c.Html, "selectionStringLabel"));
 			Assert.Equal("0;1;p,l,0,1;>", label(c.Html, "serverSelectionStringLabel"));
-			Assert.Contains("<span id=\"selectionResultLabel\"><p>Preis 42 EUR</p></span>", c.Html);
+			Assert.Equal("<p>Preis 42 EUR</p>", frame(c.Html, "selectionResultLabel"));
 		}
 
 		[Fact]
@@ -231,7 +262,7 @@ namespace WebseitenMonitor.Tests
 				Assert.Contains("EnhanceSelectedPage", b.Eval("location.href"));
 				b.Send("Input.dispatchKeyEvent", "{\"type\":\"keyDown\",\"key\":\"Enter\",\"code\":\"Enter\",\"windowsVirtualKeyCode\":13,\"text\":\"\\r\"}");
 				b.WaitFor("location.href.indexOf('UserDefinedMessageObservationDetail') >= 0");
-				Assert.Equal("<h1>Angebot der Woche</h1><p>Preis 42 EUR</p>", b.Eval("document.getElementById('ResultTextLabel').innerHTML"));
+				Assert.Equal("<h1>Angebot der Woche</h1><p>Preis 42 EUR</p>", b.Eval("document.querySelector('#ResultTextLabel > iframe[sandbox=\"\"]').srcdoc"));
 			}
 		}
 

@@ -282,5 +282,40 @@ namespace WebseitenMonitor.DataAccess {
 			errorMsg = null;
 			return ReadResult.Ok;
 		}
+
+		/// <summary>
+		/// Liest die Id des Benutzers, dem die Beobachtung über ihre Kategorie gehört.
+		/// </summary>
+		/// <returns>Ergebnis des Lesevorgangs; InvalidParams, wenn es die Beobachtung nicht gibt</returns>
+		internal static ReadResult ReadObservationOwnerId(int observationId, out int userId, out string errorMsg) {
+			userId = -1;
+			IDbConnection connection = null;
+			try {
+				connection = new SqlConnection(ConfigurationSettings.AppSettings["DbConnectionString"]);
+				connection.Open();
+				IDbCommand command = connection.CreateCommand();
+				command.CommandText = "SELECT c.Fk_Users FROM "+DbTableOwnerPrefix+"Observations o, "+DbTableOwnerPrefix+"Categories c " +
+					"WHERE o.Id = @ID AND c.Id = o.Fk_Categories";
+				command.Parameters.Add(new SqlParameter("@ID", observationId));
+				object owner = command.ExecuteScalar();
+				if(owner == null) {
+					errorMsg = "Es konnte kein Beobachtungskanal identifiziert werden.";
+					return ReadResult.InvalidParams;
+				}
+				userId = (int)owner;
+			} catch(Exception ex) {
+				log.Error("Exception occured during read of the owner of Observation with Id=" + observationId, ex);
+				errorMsg = "Problem beim Datenbankzugriff aufgetreten.";
+				return ReadResult.Error;
+			} finally {
+				try {
+					if(connection != null) connection.Close();
+				} catch(Exception ex) {
+					log.Warn("Unable to close connection - exception occured.", ex);
+				}
+			}
+			errorMsg = null;
+			return ReadResult.Ok;
+		}
 	}
 }

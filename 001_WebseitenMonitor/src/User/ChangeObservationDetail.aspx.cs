@@ -73,6 +73,14 @@ namespace WebseitenMonitor.User {
 				
 				ChangeObservation changeObs;
 				string message;
+				// only an observation in one of the user's own categories is shown
+				int ownerId;
+				if ( ObservationsMediator.ReadObservationOwnerId(showObsId, out ownerId, out message) != ObservationsMediator.ReadResult.Ok
+					|| ownerId != new UserDataWrapper(User.Identity.Name).Userid ) {
+					Session["ErrorMessage"] = "Es konnte kein Beobachtungskanal identifiziert werden.";
+					Response.Redirect("./ErrorPage.aspx");
+					return;
+				}
 				switch ( ChangeObservationsMediator.LoadChangeObservation(showObsId, out changeObs, out message) ) {
 
 					case ChangeObservationsMediator.ReadResult.Ok:

@@ -53,7 +53,7 @@ namespace WebseitenMonitor.User
 			string htmlPart, scanPart;
 			UserDefinedMessageObservation.PreviewResult res = UserDefinedMessageObservation.GetPreview(urlTextBox.Text, true,
 				regexTextBox.Text, messageTemplateTextBox.Text, "-", out htmlPart, out scanPart);
-			resultLabel.Text = (res == UserDefinedMessageObservation.PreviewResult.Ok ? htmlPart : "Fehler: " + res);
+			resultLabel.Text = (res == UserDefinedMessageObservation.PreviewResult.Ok ? WebseitenMonitor.Ui.ObservedHtml.Frame(htmlPart) : "Fehler: " + res);
 		}
 
 		protected void selectUserSelectedElements(object sender, System.EventArgs e)
@@ -61,7 +61,7 @@ namespace WebseitenMonitor.User
 			string htmlPart, scanPart;
 			UserDefinedMessageObservation.PreviewResult res = UserDefinedMessageObservation.GetPreview(urlUserSelectTextBox.Text, false,
 				null, null, selectionPathTextBox.Text, out htmlPart, out scanPart);
-			selectionResultLabel.Text = (res == UserDefinedMessageObservation.PreviewResult.Ok ? htmlPart : "Fehler: " + res);
+			selectionResultLabel.Text = (res == UserDefinedMessageObservation.PreviewResult.Ok ? WebseitenMonitor.Ui.ObservedHtml.Frame(htmlPart) : "Fehler: " + res);
 		}
 
 		protected void logRetrievedWebPage(object sender, System.EventArgs e){

@@ -8,6 +8,7 @@ namespace WebseitenMonitor.User
 	using WebseitenMonitor.DomainObjects.Behaviour;
 	using WebseitenMonitor.DataAccess;
 	using WebseitenMonitor.Security;
+	using WebseitenMonitor.Ui;
 
 	public class UserDefinedMessageObservationDetail : System.Web.UI.Page
 	{
@@ -31,12 +32,21 @@ namespace WebseitenMonitor.User
 			if(Request.Params["show"] != null) {
 				try {
 					udmObsId = Convert.ToInt32(Request.Params["show"]);
-					Session["CurrentUserDefinedMessageObservationDetailId"] = udmObsId;
 				}	catch {
 						Session["ErrorMessage"] = "Die Seite wurde ung&uuml;ltig parametrisiert.";
 						Response.Redirect("./ErrorPage.aspx");
 						return;
 					}
+				// only an observation in one of the user's own categories is shown
+				int ownerId;
+				string ownerMessage;
+				if(ObservationsMediator.ReadObservationOwnerId(udmObsId, out ownerId, out ownerMessage) != ObservationsMediator.ReadResult.Ok
+					|| ownerId != new UserDataWrapper(this.User.Identity.Name).Userid) {
+					Session["ErrorMessage"] = "Es konnte kein Beobachtungskanal identifiziert werden.";
+					Response.Redirect("./ErrorPage.aspx");
+					return;
+				}
+				Session["CurrentUserDefinedMessageObservationDetailId"] = udmObsId;
 			}
 			else {
 				if(Session["CurrentUserDefinedMessageObservationDetailId"] != null) 
@@ -77,7 +87,7 @@ namespace WebseitenMonitor.User
 				case UserDefinedMessageObservation.ResultStateEnum.Ok:
 					this.ResultStateLabel.Text = "Ergebnis wurde erfolgreich bestimmt!";
 					this.ResultStateLabel.Style["COLOR"] = "#00aa00";
-					this.ResultTextLabel.Text = udmObs.ResultText;
+					this.ResultTextLabel.Text = ObservedHtml.Frame(udmObs.ResultText);
 					break;
 				case UserDefinedMessageObservation.ResultStateEnum.NoSelectionMatch:
 					this.ResultStateLabel.Text = "In der beobachteten Seite konnte keine &Uuml;bereinstimmung mit der definierten Selektion dieses Beobachtungskanals gefunden werden!";

@@ -308,7 +308,7 @@ namespace WebseitenMonitor.User {
 				PreviewTextTextBox.Text = "";
 				switch (previewRes) {
 					case WebseitenMonitor.DomainObjects.Behaviour.UserDefinedMessageObservation.PreviewResult.Ok:
-						PreviewHtmlLabel.Text = htmlPart;
+						PreviewHtmlLabel.Text = WebseitenMonitor.Ui.ObservedHtml.Frame(htmlPart);
 						PreviewTextTextBox.Text = htmlPart;
 						break;
 					case WebseitenMonitor.DomainObjects.Behaviour.UserDefinedMessageObservation.PreviewResult.InvalidParams:

@@ -30,7 +30,7 @@ namespace WebseitenMonitor.User.Select {
 
 
 				// get transferred data from calling page
-				selectionStringLabel.Text = Request.Form ["selectionPath"];
+				selectionStringLabel.Text = HttpUtility.HtmlEncode(Request.Form ["selectionPath"]);
 
 
 				// store transferred data in session
@@ -39,7 +39,7 @@ namespace WebseitenMonitor.User.Select {
 			} else {
 
 				// get session data from calling page
-				selectionStringLabel.Text = (string)Session ["SelectionPath"];
+				selectionStringLabel.Text = HttpUtility.HtmlEncode((string)Session ["SelectionPath"]);
 
 
 			}
@@ -56,7 +56,7 @@ namespace WebseitenMonitor.User.Select {
 				(string)Session ["NewObservationHtmlText"], DomainObjects.Behaviour.UserDefinedMessageObservation.ServerSearchDirection.Left,
 				out observation, out errorMsg) == DomainObjects.Behaviour.UserDefinedMessageObservation.CreateUserDefinedMessageObservationResult.Ok) {
 				serverSelectionStringLabel.Text = observation.SelectedElementsPositionDescriptor;
-				selectionResultLabel.Text = observation.ResultText;
+				selectionResultLabel.Text = WebseitenMonitor.Ui.ObservedHtml.Frame(observation.ResultText);
 			} else
 				selectionResultLabel.Text = errorMsg;
 		}
