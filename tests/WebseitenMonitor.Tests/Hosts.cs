@@ -143,7 +143,8 @@ namespace WebseitenMonitor.Tests
 			string conf = Path.Combine(run, "nginx.conf");
 			File.WriteAllText(conf, "daemon off; master_process off; pid " + run + "/nginx.pid; error_log " + run + "/error.log;\n"
 				+ "events { worker_connections 64; }\nhttp { access_log off; client_body_temp_path " + run + "/body; include /etc/nginx/mime.types;\n"
-				+ "server { listen 127.0.0.1:" + PagesPort + "; root " + PagesDir + "; } }\n");
+				+ "server { listen 127.0.0.1:" + PagesPort + "; root " + PagesDir + ";\n"
+				+ "location /nohead/ { if ($request_method = HEAD) { return 405; } } } }\n");
 			start("nginx", "-c " + conf, PagesPort);
 			pages = true;
 		}

@@ -174,7 +174,13 @@ namespace WebseitenMonitor.HttpUtilities
 				preHttpRequest.KeepAlive = true;
 				preHttpRequest.Method = "HEAD";
 
-				HttpWebResponse preHttpResponse = (HttpWebResponse) preHttpRequest.GetResponse();
+				// An error status (405 among them) comes as a WebException that carries the response.
+				HttpWebResponse preHttpResponse;
+				try { preHttpResponse = (HttpWebResponse) preHttpRequest.GetResponse(); }
+				catch(WebException we) {
+					if(we.Response == null) throw;
+					preHttpResponse = (HttpWebResponse) we.Response;
+				} // end catch
 
 				if(preHttpResponse == null) {
 					sourceReader = null;
@@ -247,7 +253,8 @@ namespace WebseitenMonitor.HttpUtilities
 
 				else { // Invalid status code
 					sourceReader = null;
-					errorMsg = "";
+					errorMsg =
+						"Der bezogene Web-Response hat einen ungültigen Statuscode.";
 					return RetrieveResult.InvalidResponseStatusCode;
 				} // end else
 

@@ -6,6 +6,7 @@ namespace WebseitenMonitor.Ui
 	using System.Data;
 	using System.Data.SqlClient;
 	using System.Text;
+	using System.Web;
 	using log4net;
 	
 	internal class CategoryNavigationForest
@@ -113,12 +114,12 @@ namespace WebseitenMonitor.Ui
 			
 			if (node.FatherNode == null) {
 				// it is a root node
-				if (selectedCategoryId == node.Id) {
+				if (recursiveFindCategoryNode(selectedCategoryId, node) != null) {
 					selectedCategoryId = -1;
 				}
 				roots.Remove(node);
 			} else {
-				if (selectedCategoryId == node.Id) {
+				if (recursiveFindCategoryNode(selectedCategoryId, node) != null) {
 					selectedCategoryId = node.FatherNode.Id;
 				}
 				node.FatherNode.ChildNodes.Remove(node);
@@ -171,7 +172,7 @@ namespace WebseitenMonitor.Ui
 			// changed in database, also change it in actual forest
 			
 			errorMsg = null;
-			SelectedCategory.CategoryName = name;
+			findCategoryNode(id).CategoryName = name;
 			return ChangeCategoryResult.Ok;
 		}
 
@@ -339,13 +340,13 @@ namespace WebseitenMonitor.Ui
 				
 				// done
 				
-				removeNodeFromForest(cn);
 				trans.Commit();
+				removeNodeFromForest(cn);
 				errorMsg = "";
 				return DeleteCategoryResult.Ok;
 				
 			} catch (Exception e) {
-				if (trans != null) {
+				if (trans != null && trans.Connection != null) {
 					trans.Rollback();
 				}
 				log.Error("Exception occured during deleting a Category [Id: " + id + "]", e);
@@ -461,9 +462,9 @@ namespace WebseitenMonitor.Ui
 			}
 			
 			if (node.Id == selectedCategoryId) {
-				sb.Append("<a href=\"" + contentBaseUrl + "?show=" + node.Id + "\" target=\"content\"><span><img src=\"" + selectedFolderImg + "\" border=\"0\" /><span style=\"POSITION: relative; BOTTOM: 2px; BACKGROUND-COLOR: #003f94; COLOR: white; TEXT-DECORATION: none;\">&nbsp;" + node.CategoryName + "&nbsp;</span></span></a>");
+				sb.Append("<a href=\"" + contentBaseUrl + "?show=" + node.Id + "\" target=\"content\"><span><img src=\"" + selectedFolderImg + "\" border=\"0\" /><span style=\"POSITION: relative; BOTTOM: 2px; BACKGROUND-COLOR: #003f94; COLOR: white; TEXT-DECORATION: none;\">&nbsp;" + HttpUtility.HtmlEncode(node.CategoryName) + "&nbsp;</span></span></a>");
 			} else {
-				sb.Append("<a href=\"" + contentBaseUrl + "?show=" + node.Id + "\" target=\"content\"><span><img src=\"" + unselectedFolderImg + "\" border=\"0\" /><span style=\"POSITION: relative; BOTTOM: 2px; TEXT-DECORATION: none;\">&nbsp;" + node.CategoryName + "&nbsp;</span></span></a>");
+				sb.Append("<a href=\"" + contentBaseUrl + "?show=" + node.Id + "\" target=\"content\"><span><img src=\"" + unselectedFolderImg + "\" border=\"0\" /><span style=\"POSITION: relative; BOTTOM: 2px; TEXT-DECORATION: none;\">&nbsp;" + HttpUtility.HtmlEncode(node.CategoryName) + "&nbsp;</span></span></a>");
 			}
 			sb.Append("<br>");
 			

@@ -71,9 +71,10 @@ namespace WebseitenMonitor.UriUtilities {
 					//Context ist beim Anhaengen (s. unten) variant. Ist es Fullqualifiziert, duerfen aber nicht weggenommen werden.
 						//Fullqualifisierter Kontext - nicht wegnehmen bzw. ".."...
 				/** VI:  Base-Url des Contextes bis zum letzten "/" suchen, ":/" wird ignoriert. **/
-				// Context reicht nur bis zum letzten "/"
+				// Context reicht nur bis zum letzten "/" vor Query und Fragment
 				int baseUrlEndIndex = -1;
-				for (int i = tmp.Length - 1; i >= 0; i--) {
+				int pathEndIndex = tmp.IndexOfAny(new char[] {'?', '#'});
+				for (int i = (pathEndIndex < 0 ? tmp.Length : pathEndIndex) - 1; i >= 0; i--) {
 					if(tmp[i] == '/') {
 						baseUrlEndIndex = i;
 						break;
@@ -160,7 +161,8 @@ namespace WebseitenMonitor.UriUtilities {
 			if (sourceResponseUri == null) { return null; }
 			string uriString = sourceResponseUri.ToString();
 			int previousSlashPos = -1;
-			for (int i = uriString.Length - 1; i >= 0; i--) {
+			int pathEndPos = uriString.IndexOfAny(new char[] {'?', '#'});
+			for (int i = (pathEndPos < 0 ? uriString.Length : pathEndPos) - 1; i >= 0; i--) {
 				if (uriString[i] == '/') { previousSlashPos = i; break;} 
 			}
 			if (previousSlashPos == -1) { return null; }

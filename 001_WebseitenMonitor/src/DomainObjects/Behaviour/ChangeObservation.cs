@@ -341,11 +341,12 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 						child.delegateFor = (ObservedDocument)markedDocs[l.absoluteLinkUri];
 						if (child.delegateFor != null) {
 							child.kind = ObservedDocumentKind.Delegate;
-							oldOriginalDocument = (ObservedDocument)oldOriginals[d];
+							oldOriginalDocument = (ObservedDocument)oldOriginals[d.url];
 							if (oldOriginalDocument != null) {
 								if (oldOriginalDocument.childDocuments == null)
 									child.state = ObservedDocumentState.New;
 								else {
+									child.state = ObservedDocumentState.New;
 									foreach (ObservedDocument oldDelegate in oldOriginalDocument.childDocuments) {
 										if (child.url.Equals(oldDelegate.url)) {
 											child.state = ObservedDocumentState.Unchanged;
