@@ -136,7 +136,7 @@ namespace WebseitenMonitor.DataAccess
       catch (Exception e) {
         // trans stays null if Open or BeginTransaction threw, and then there is nothing to roll
         // back.
-        if(trans != null) {
+        if(trans != null && trans.Connection != null) {
           trans.Rollback();
         }
         
@@ -309,7 +309,7 @@ namespace WebseitenMonitor.DataAccess
         return UpdateResult.Ok;
       } 
       catch (Exception e) {
-        if(trans != null) {
+        if(trans != null && trans.Connection != null) {
           trans.Rollback();
         }
         
@@ -490,7 +490,7 @@ namespace WebseitenMonitor.DataAccess
         return UpdateResult.Ok;
       } 
       catch (Exception e) {
-        if(trans != null) {
+        if(trans != null && trans.Connection != null) {
           trans.Rollback();
         }
         

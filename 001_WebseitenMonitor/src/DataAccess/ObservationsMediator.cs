@@ -137,7 +137,7 @@ namespace WebseitenMonitor.DataAccess {
 				return DeleteResult.Ok;
 			} catch(Exception ex) {
 				// Perform Rollback on error
-				if(transaction != null) transaction.Rollback();
+				if(transaction != null && transaction.Connection != null) transaction.Rollback();
 				
 				// Warn user
 				log.Error("Exception occured writing checked ChangeObservation to database.", ex);

@@ -148,7 +148,7 @@ namespace WebseitenMonitor.DataAccess
 			{
 				// transact is null when the failure happened before BeginTransaction, for example
 				// while opening the connection.
-				if(transact!=null)
+				if(transact!=null && transact.Connection!=null)
 					transact.Rollback();
 				log.Error("Exception occured during writing new UserDefinedMessageObservation to database" , e);
 				errorMsg = "Es ist ein Problem beim Datenbankzugriff aufgetreten.";
@@ -246,13 +246,9 @@ namespace WebseitenMonitor.DataAccess
 					errorMsg = "Es ist ein inkonsistenter Datenbankänderungsversuch aufgetreten.";
 					return WriteResult.Error;
 				}
-				// The id is set on the caller's object before the second insert and before commit.
-				// If a later step fails and rolls back, udm keeps this id although no row exists.
-				udm.SetId(id);
-
 				command = connection.CreateCommand();
 				command.CommandText = "INSERT INTO " + DbTableOwnerPrefix + "UserDefinedMessageObservations (Id,SearchPatternEnabled,SearchPattern,MessageTemplate,SelectedElementsPositionDescriptor,ResultState,ResultText) VALUES(@ID,@SEARCHPATTERNENABLED,@SEARCHPATTERN,@MESSAGETEMPLATE,@SELECTEDELEMENTSPOSITIONDESCRIPTOR,@RESULTSTATE,@RESULTTEXT);";
-				command.Parameters.Add(new SqlParameter("@ID",udm.Id));
+				command.Parameters.Add(new SqlParameter("@ID",id));
 				command.Parameters.Add(new SqlParameter("@SEARCHPATTERNENABLED",udm.SearchPatternEnabled));
 				if(udm.SearchPattern==null)
 					command.Parameters.Add(new SqlParameter("@SEARCHPATTERN",DBNull.Value));
@@ -275,12 +271,14 @@ namespace WebseitenMonitor.DataAccess
 				command.ExecuteNonQuery();
 
 				transact.Commit();
+				// The id is set on the caller's object only once both rows are committed.
+				udm.SetId(id);
 				errorMsg = null;
 				return WriteResult.Ok;
 			}
 			catch(Exception e)
 			{
-				if(transact!=null)
+				if(transact!=null && transact.Connection!=null)
 					transact.Rollback();
 				log.Error("Exception occured during writing new UserDefinedMessageObservation to database" , e);
 				errorMsg = "Es ist ein Problem beim Datenbankzugriff aufgetreten.";
@@ -582,7 +580,7 @@ namespace WebseitenMonitor.DataAccess
 			}
 			catch(Exception e)
 			{
-				if(transact!=null)
+				if(transact!=null && transact.Connection!=null)
 					transact.Rollback();
 				log.Error("Exception occured during updating changed properties UserDefinedMessageObservation to database." , e);
 				errorMsg = "Es ist ein Problem beim Datenbankzugriff aufgetreten.";
@@ -671,7 +669,7 @@ namespace WebseitenMonitor.DataAccess
 			}
 			catch(Exception e)
 			{
-				if(transact!=null)
+				if(transact!=null && transact.Connection!=null)
 					transact.Rollback();
 				log.Error("Exception occured during update of newly checked UserDefinedMessageObservation in database." , e);
 				errorMsg = "Es ist ein Problem beim Datenbankzugriff aufgetreten.";

@@ -378,7 +378,7 @@ namespace WebseitenMonitor.DataAccess
 						u.Add((int)reader["ID"], (string)reader["LoginName"]);
 				} //end for
 
-				if (count <= 0)
+				if (u.Count <= 0)
 				{
 					log.Error("No User found during read of Users.");
 					users = null;

@@ -199,6 +199,12 @@ namespace WebseitenMonitor.User
 
 			CategoryNavigationForest.DeleteCategoryResult deleteResult;
 			deleteResult = forest.DeleteCategory(forest.SelectedCategoryId, out errorMessage);
+			if(deleteResult != CategoryNavigationForest.DeleteCategoryResult.Ok)
+			{
+				Session["ErrorMessage"] = errorMessage;
+				Response.Redirect("./ErrorPage.aspx");
+				return;
+			}
 
 			RefreshCategoryNavigation = true;
 
@@ -259,6 +265,12 @@ namespace WebseitenMonitor.User
 			// Reuses the list bound during this request's Page_Load; the counter is raised by one,
 			// e.g. 41 becomes 42, and stored in the database before any observation is checked.
 			ArrayList observationItems = (ArrayList) CategoryObservationsDataGrid.DataSource;
+			if(observationItems == null)
+			{
+				Session["ErrorMessage"] = "Der Inhalt der Kategorie konnte nicht ordungsgem&auml;&szlig; aus der Datenbank gelesen werden!";
+				Response.Redirect("./ErrorPage.aspx");
+				return;
+			}
 			int newCheckCounter = (int) Session["UserCheckCounter"] + 1;
 
 			UserDataWrapper user = new UserDataWrapper(User.Identity.Name);
@@ -313,6 +325,13 @@ namespace WebseitenMonitor.User
 			else
 			{
 				Session["ErrorMessage"] = "Es konnte keine passende Kategorie identifiziert werden!";
+				Response.Redirect("./ErrorPage.aspx");
+				return;
+			}
+
+			if(forest.SelectedCategoryId >= 0 && CategoryObservationsDataGrid.DataSource == null)
+			{
+				Session["ErrorMessage"] = "Der Inhalt der Kategorie konnte nicht ordungsgem&auml;&szlig; aus der Datenbank gelesen werden!";
 				Response.Redirect("./ErrorPage.aspx");
 				return;
 			}

@@ -174,12 +174,11 @@ namespace WebseitenMonitor.User {
 				// 2. persist the new observation
 				ChangeObservationsMediator.WriteResult writeResult = ChangeObservationsMediator.WriteNewChangeObservation((string)Session["CreateWizard_NameItem"], (Uri)Session["CreateWizard_UrlItem"], forest.SelectedCategoryId, Convert.ToInt32(DepthTextBox.Text), out newObservationId, out reason);
 				if (writeResult == ChangeObservationsMediator.WriteResult.Ok) {
-					// Response.Redirect ends the request by default, so when it is reached the
-					// session cleanup below does not run and the wizard keys stay in the session.
-					Response.Redirect("./ChangeObservationDetail.aspx?show=" + newObservationId);
+					// endResponse false: the session cleanup below still runs.
+					Response.Redirect("./ChangeObservationDetail.aspx?show=" + newObservationId, false);
 				} else {
 					Session["ErrorMessage"] = @"W&auml;hrend dem Anlegen des neuen Beobachtungskanals ist ein Problem beim Datenbankzugriff aufgetreten!<br>Es wurde kein neuer Beobachtungskanal angelegt.";
-					Response.Redirect("./ErrorPage.aspx");
+					Response.Redirect("./ErrorPage.aspx", false);
 				}
 
 				// clear the session storage for the wizard dialog

@@ -77,11 +77,11 @@ namespace WebseitenMonitor.User.Help
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;[ab]&nbsp;:&nbsp;a,b<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;[^u]&nbsp;:&nbsp;Alle Zeichen au&szlig;er u<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;Character Classes Kurzformen:<br>\r\n" +
-			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;\\d ist eine Abk&uuml;rzung f&uml;r [0-9]<br>\r\n" +
+			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;\\d ist eine Abk&uuml;rzung f&uuml;r [0-9]<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;\\w ist eine Abk&uuml;rzung f&uuml;r [A-Za-z]<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;\\s ist eine Abk&uuml;rzung f&uuml;r [&nbsp;\\t]<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;Punkt:<br>\r\n" +
-			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;.&bsp;bringt eine &Uuml;bereinstimmung mit allen Zeichen au&szlig;er<br>\r\n" +
+			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;.&nbsp;bringt eine &Uuml;bereinstimmung mit allen Zeichen au&szlig;er<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;einem Zeilenwechsel.<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;Anker:<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;^&nbsp;...&nbsp;Zeilenanfangsanker<br>\r\n" +
@@ -92,7 +92,7 @@ namespace WebseitenMonitor.User.Help
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;\\B&nbsp;...&nbsp;Negierte Wortgrenze<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;Alternative:<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;Alternative Auswahl aus Regul&auml;ren Ausdr&uuml;cken.<br>\r\n" +
-			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;Z.B.: Get&brvbar;GetValue&brvbar;Set&brvbar;SetValue<br>\r\n" +
+			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;Z.B.: Get|GetValue|Set|SetValue<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;Wiederholungen:<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;Entsprechende &quot;greedy&quot; Wiederholung des vorherigen Zeichens oder Klammerausdrucks.<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;?&nbsp;...&nbsp;0 oder 1 mal<br>\r\n" +
@@ -109,8 +109,8 @@ namespace WebseitenMonitor.User.Help
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;werden (\\1 setzt also z.B. den Wert der ersten Capturing Group ein).<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;Um die implizite Interpretation einer Klammerung als Capturing Group zu verhindern<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;muss nach der &ouml;ffnenden Klammer ?: geschrieben werden.<br>\r\n" +
-			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;Benannte Capturing Groups werden in der Form (?<name>group) oder (?'name'group) angegeben.<br>\r\n" +
-			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;Diese benannten Capturing Groups k&ouml;nnen &uuml;ber die Form \\k<name> oder \\k'name' wiederverwendet werden.<br>\r\n" +
+			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;Benannte Capturing Groups werden in der Form (?&lt;name&gt;group) oder (?'name'group) angegeben.<br>\r\n" +
+			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;Diese benannten Capturing Groups k&ouml;nnen &uuml;ber die Form \\k&lt;name&gt; oder \\k'name' wiederverwendet werden.<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;Lookahead und Lookbehind:<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;Beispiele:<br>\r\n" +
 			"&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;q(?=u)&nbsp;...&nbsp;Positiver Lookahead<br>\r\n" +
