@@ -721,8 +721,8 @@ namespace WebseitenMonitorInstaller
 
 		private string createInstConnString()
 		{
-			// Values are joined in unescaped. A semicolon in a field would start a new
-			// connection-string key.
+			// User ID and password are quoted (quoteConnValue), so a semicolon or quote in them
+			// stays part of the value.
 			StringBuilder csb = new StringBuilder("Persist Security Info=false;");
 			
 			csb.Append("Data Source=" + this.DataSourceTextBox.Text + ";");
@@ -734,8 +734,8 @@ namespace WebseitenMonitorInstaller
 			else
 			{
 				csb.Append("Integrated Security=false;");
-				csb.Append("User ID=" + this.InstUserIdTextBox.Text + ";");
-				csb.Append("Password=" + this.InstPasswdTextBox.Text + ";");
+				csb.Append("User ID=" + quoteConnValue(this.InstUserIdTextBox.Text) + ";");
+				csb.Append("Password=" + quoteConnValue(this.InstPasswdTextBox.Text) + ";");
 			}
 
 			// Without Initial Catalog the connection opens in the login's default database.
@@ -764,8 +764,8 @@ namespace WebseitenMonitorInstaller
 				else
 				{
 					csb.Append("Integrated Security=false;");
-					csb.Append("User ID=" + this.InstUserIdTextBox.Text + ";");
-					csb.Append("Password=" + this.InstPasswdTextBox.Text + ";");
+					csb.Append("User ID=" + quoteConnValue(this.InstUserIdTextBox.Text) + ";");
+					csb.Append("Password=" + quoteConnValue(this.InstPasswdTextBox.Text) + ";");
 				}
 			}
 			else
@@ -778,8 +778,8 @@ namespace WebseitenMonitorInstaller
 				else
 				{
 					csb.Append("Integrated Security=false;");
-					csb.Append("User ID=" + this.AppUserIdTextBox.Text + ";");
-					csb.Append("Password=" + this.AppPasswdTextBox.Text + ";");
+					csb.Append("User ID=" + quoteConnValue(this.AppUserIdTextBox.Text) + ";");
+					csb.Append("Password=" + quoteConnValue(this.AppPasswdTextBox.Text) + ";");
 				}
 			}
 			
@@ -834,6 +834,13 @@ namespace WebseitenMonitorInstaller
 			return "[" + (name == null ? "" : name.Replace("]", "]]")) + "]";
 		}
 		
+		private static string quoteConnValue(string value)
+		{
+			// Wraps a connection-string value in double quotes, doubling any quote in it.
+			// Example: a;b"c becomes "a;b""c".
+			return "\"" + value.Replace("\"", "\"\"") + "\"";
+		}
+
 		private bool setUpDatabase(string connString)
 		{
 			// The step tag is appended to the error message, so a failure can be traced to the

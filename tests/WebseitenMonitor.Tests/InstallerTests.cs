@@ -67,7 +67,7 @@ namespace WebseitenMonitor.Tests
 			install(form, "InstExisting");
 			install(form, "InstExisting");
 			string app = (string) Hosts.Call(form, "createAppConnString");
-			Assert.Contains("User ID=wsmapp;", app);
+			Assert.Contains("User ID=\"wsmapp\";", app);
 			Assert.Equal("Administrator", query(app, "SELECT LoginName FROM Users"));
 		}
 
@@ -103,7 +103,7 @@ namespace WebseitenMonitor.Tests
 			Assert.Equal("http://127.0.0.1:18081", value("/configuration/appSettings/add[@key='myAppUriAbsolutePathPrefix']"));
 			string db = value("/configuration/appSettings/add[@key='DbConnectionString']");
 			Assert.Equal(db, value("/configuration/appSettings/add[@key='AuthenticationDbConnectionString']"));
-			Assert.Contains("User ID=sa;", db);
+			Assert.Contains("User ID=\"sa\";", db);
 			Assert.Equal("Administrator", query(db, "SELECT LoginName FROM Users"));
 		}
 	}
