@@ -453,7 +453,7 @@ namespace WebseitenMonitor.DataAccess
           return UpdateResult.Error;
         }
 
-        ((ChangeObservation.ObservedDocument) chObs.RootDocument).id = rootDocId;
+        chObs.RootDocument.id = rootDocId;
 
         //aktueller Schreibstand des RootDocuments und ChangeObservations selber
 				command = con.CreateCommand();
@@ -551,13 +551,13 @@ namespace WebseitenMonitor.DataAccess
           {
             foreach(ChangeObservation.ObservedDocument childDoc in currDoc.childDocuments)   // Zeit O(|E|)
             {
-              int id = writeSingleObservedDocument(childDoc,observationId, ((ChangeObservation.ObservedDocument) currDoc).id, con, trans);     //funktioniert ok, da der Breitensuch-traversierte RootKnoten bereits eine Id hat.
+              int id = writeSingleObservedDocument(childDoc,observationId, currDoc.id, con, trans);     //funktioniert ok, da der Breitensuch-traversierte RootKnoten bereits eine Id hat.
               if(id < 0)
               {
                 return false;
               }
 
-              ((ChangeObservation.ObservedDocument) childDoc).id = id;        //merken der gevergebenen ID
+              childDoc.id = id;        //merken der gevergebenen ID
 
               // A Delegate child is written as its own row, but it is not descended into.
               if(childDoc.kind != ChangeObservation.ObservedDocumentKind.Delegate) {      //Delegates enthalten keine Kindbeziehungen und gehören nicht zur aktuellen ChangeObservation, sind also nicht neu zu schreiben, müssen aber auch nicht weiter traversiert werden.
@@ -784,7 +784,7 @@ namespace WebseitenMonitor.DataAccess
         dataReader = command.ExecuteReader();     
 
         entryCounter = 0;
-        ChangeObservation.ObservedDocument root_doc = new ChangeObservation.ObservedDocument();
+        ChangeObservation.ObservedDocument rootDoc = new ChangeObservation.ObservedDocument();
 
         while(dataReader.Read()) {
           if(entryCounter > 0) {
@@ -793,29 +793,29 @@ namespace WebseitenMonitor.DataAccess
             return ReadResult.Error;
           }
 
-          root_doc.id = rootDocId;
+          rootDoc.id = rootDocId;
 
-          root_doc.kind = (ChangeObservation.ObservedDocumentKind) dataReader["Kind"];
+          rootDoc.kind = (ChangeObservation.ObservedDocumentKind) dataReader["Kind"];
           // A root document must never be a Delegate.
-          if(root_doc.kind == ChangeObservation.ObservedDocumentKind.Delegate) {
+          if(rootDoc.kind == ChangeObservation.ObservedDocumentKind.Delegate) {
             log.Error("Root ObservedDocument found as Delegate - database inconsistence.");
             errorMsg = "Es ist eine Datenbankinkonsistenz aufgetreten.";
             return ReadResult.Error;
           }
 
-          root_doc.state = (ChangeObservation.ObservedDocumentState) dataReader["State"];
+          rootDoc.state = (ChangeObservation.ObservedDocumentState) dataReader["State"];
 
           if(dataReader["Title"] is System.DBNull)
-            root_doc.title = null;
+            rootDoc.title = null;
           else
-            root_doc.title = (String) dataReader["Title"];
+            rootDoc.title = (String) dataReader["Title"];
 
-          root_doc.url = new Uri((String) dataReader["Url"]);
+          rootDoc.url = new Uri((String) dataReader["Url"]);
 
           if(dataReader["HashValue"] is System.DBNull)
-            root_doc.hashValue = null;
+            rootDoc.hashValue = null;
           else
-            root_doc.hashValue = (byte[]) dataReader["HashValue"];
+            rootDoc.hashValue = (byte[]) dataReader["HashValue"];
                                                
           //table-entries done
           entryCounter++;
@@ -828,7 +828,7 @@ namespace WebseitenMonitor.DataAccess
           return ReadResult.Error;
         }
           
-        root = root_doc;
+        root = rootDoc;
         // (3) Lies den restlichen Diskurs in ObservedDocuments-Level-Manier (immer vom höheren zum nächst tieferen Level):
 
         //Tabelle zum Auffinden der Knoten in ihrer C#-Struktur (+ herstellen der Referenzen dazwischen durch Anlegen der Knoten und anschließendes Einhängen in ObservedDocument):
@@ -847,19 +847,19 @@ namespace WebseitenMonitor.DataAccess
         {
           idsOfNextLevel = new ArrayList();
           // Each node on the current level costs one query.
-          foreach(int ids in idsOfUnderInvestigationLevel) {
-            ChangeObservation.ObservedDocument doc = (ChangeObservation.ObservedDocument) observedDocuments[ids];
+          foreach(int docId in idsOfUnderInvestigationLevel) {
+            ChangeObservation.ObservedDocument doc = (ChangeObservation.ObservedDocument) observedDocuments[docId];
 
 					  command = con.CreateCommand();
 					  command.CommandText = "SELECT * FROM "+DbTableOwnerPrefix+"ObservedDocuments WHERE Fk_ParentDocument = @ID";
 					  command.Parameters.Add(new SqlParameter("@ID",doc.id));
 					  dataReader = command.ExecuteReader();
-            bool first = false;
+            bool childListCreated = false;
 
             while(dataReader.Read()) {
-              if(!first) {
+              if(!childListCreated) {
                 doc.childDocuments = new ArrayList();
-                first = true;
+                childListCreated = true;
               }
 
               ChangeObservation.ObservedDocument childDoc = new ChangeObservation.ObservedDocument();

@@ -103,10 +103,10 @@ namespace WebseitenMonitor.DataAccess {
 				command.Transaction = transaction;
 				
 				// Perform SQL-Delete
-				int recordsUpdated = command.ExecuteNonQuery();
+				int recordsDeleted = command.ExecuteNonQuery();
 				
 				// Check results of SQL-Delete
-				if(recordsUpdated == 0) {
+				if(recordsDeleted == 0) {
 					log.Error("Delete of Observation didn't affect any Row " +
 						"[Id: " + id + "]");
 					// Zero affected rows means the id did not exist; this is reported as invalid
@@ -115,13 +115,13 @@ namespace WebseitenMonitor.DataAccess {
 					transaction.Rollback();
 					errorMsg = "Es wurde eine nicht existente Identifikationsnummer übergeben.";
 					return DeleteResult.InvalidParams;
-				} else if(recordsUpdated != 1) {
+				} else if(recordsDeleted != 1) {
 					// Bei einem einzelnen Delete mit PK-Wert in Where wird immer
 					// nur  genau eine Zeile gelöscht. Ist das nicht der Fall,
 					// so ist was ganz gewaltig falsch.
 					// Rollback und Fehler melden.
 					log.Error("Delete of Observation didn't affect exactly one row " +
-						"[Id: " + id + ", #affected: " + recordsUpdated + "]");
+						"[Id: " + id + ", #affected: " + recordsDeleted + "]");
 					// More than one deleted row is rolled back so the table is left unchanged and
 					// the caller gets Error instead of Ok.
 					transaction.Rollback();

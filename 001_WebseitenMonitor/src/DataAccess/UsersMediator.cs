@@ -330,7 +330,7 @@ namespace WebseitenMonitor.DataAccess
 		/// <returns>Result of operation - ReadResult enum</returns>
 		internal static ReadResult LoadUsers(string[] roles, out Hashtable users, out string errorMsg)
 		{
-			Hashtable u = new Hashtable();
+			Hashtable foundUsers = new Hashtable();
 
 			string connectionString =
 				ConfigurationSettings.AppSettings["DbConnectionString"];
@@ -346,8 +346,7 @@ namespace WebseitenMonitor.DataAccess
 
 				IDataReader reader = cmd.ExecuteReader();
 
-				int count;
-				for (count = 0; reader.Read(); count++)
+				while (reader.Read())
 				{
 					bool match = false;
 					string role = reader["Role"] as string;
@@ -375,10 +374,10 @@ namespace WebseitenMonitor.DataAccess
 					} //end if
 
 					if (match)
-						u.Add((int)reader["ID"], (string)reader["LoginName"]);
-				} //end for
+						foundUsers.Add((int)reader["ID"], (string)reader["LoginName"]);
+				} //end while
 
-				if (u.Count <= 0)
+				if (foundUsers.Count <= 0)
 				{
 					log.Error("No User found during read of Users.");
 					users = null;
@@ -386,7 +385,7 @@ namespace WebseitenMonitor.DataAccess
 					return ReadResult.InvalidParams;
 				} //end if
 
-				users = u;
+				users = foundUsers;
 				errorMsg = null;
 				return ReadResult.Ok;
 			}
