@@ -104,7 +104,7 @@ namespace WebseitenMonitor.HttpUtilities
 		 */
 		internal RetrieveResult Retrieve(string sourceUrl, out string sourceString, out string errorMsg) {
 			System.IO.TextReader sourceReader;
-			RetrieveResult rResult = Retrieve(sourceUrl, out sourceReader, out errorMsg);
+			RetrieveResult result = Retrieve(sourceUrl, out sourceReader, out errorMsg);
 			if(sourceReader != null) try {
 				sourceString = sourceReader.ReadToEnd();
 				sourceReader.Close(); }
@@ -117,7 +117,7 @@ namespace WebseitenMonitor.HttpUtilities
 			else
 				sourceString = null;
 
-			return rResult;
+			return result;
 		} // end internal method Retrieve (1st overloaded)
 
 		/*

@@ -8,10 +8,10 @@ namespace WebseitenMonitor.Security
 	internal class AuthenticationProvider {
 		private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(AuthenticationProvider));
 		private static readonly string DbTableOwnerPrefix =
-			((string) ConfigurationSettings.AppSettings["DbTableOwnerPrefix"]).Trim();
+			ConfigurationSettings.AppSettings["DbTableOwnerPrefix"].Trim();
 
 		internal static AuthenticationResult authenticate(string username, string password, out UserDataWrapper userData) {
-			int ID = -1; // UserID / == -1 -> not "fetched"
+			int userId = -1; // == -1 -> not "fetched"
 			string role = null;
 			string pwdHash = null;
 
@@ -38,7 +38,7 @@ namespace WebseitenMonitor.Security
 						break;
 					} // end if
 					
-					ID = (int) reader["ID"];
+					userId = (int) reader["ID"];
 					pwdHash = (string) reader["PwdHash"];
 					role = (string) reader["Role"];
 				} // end while
@@ -56,7 +56,7 @@ namespace WebseitenMonitor.Security
 					return AuthenticationResult.Negative;
 				} // end if
 								
-				if(ID < 0 && recordCounter == 1) { // 0 > ID: negative id read from the database
+				if(userId < 0 && recordCounter == 1) { // 0 > userId: negative id read from the database
 					log.Fatal("LoginName: " + username + " has negative id in Users-databasetable!");
 					userData = null;
 					return AuthenticationResult.Error;
@@ -71,7 +71,7 @@ namespace WebseitenMonitor.Security
 					else userRolesArray = null; // kein null-handling hier, sondern in UserDataWrapper!
 					userData = new UserDataWrapper(
 						UserDataWrapper.GenerateCoreString(
-							true, ID, username, null, userRolesArray));
+							true, userId, username, null, userRolesArray));
 					
 					return AuthenticationResult.Positive;
 				} // end if

@@ -126,9 +126,9 @@ namespace WebseitenMonitor.Security
 				
 				// Inner loop of arrays content...
 				if(currentLength > -1) {
-					int arrayLengthIndex = currentLength;
+					int roleCount = currentLength;
 					roles = new string[currentLength];
-					for(int arrayIndex = 0; arrayIndex < arrayLengthIndex; arrayIndex++) {
+					for(int arrayIndex = 0; arrayIndex < roleCount; arrayIndex++) {
 						while(j < coreString.Length && !colonFound) { // Search for next ':'
 							if(coreString[j] == ':') colonFound = true;
 							j++;

@@ -29,20 +29,20 @@ namespace WebseitenMonitor.UriUtilities {
 			// protocol-relative; either way only the scheme or host part of the context is kept.
 			bool useAllSlashesForCalculations = extraSlashes > 0;
 			/** IV: Ermittlung des Index für den Kontext, der vordem zu uriToMakeAbsolute gehoert.  **/
-			string tmp = contextUri.ToString();
+			string contextUriString = contextUri.ToString();
 			int contextStartIndex = -1;
 			bool protocolSlashesPair = false;
 			if(!useAllSlashesForCalculations) { extraSlashes = 1; }
 			int slashesToBrowse = extraSlashes;
-				for(int i = 0; i < tmp.Length; i++) {
-					if(tmp[i] == '/') {
+				for(int i = 0; i < contextUriString.Length; i++) {
+					if(contextUriString[i] == '/') {
 						if(!protocolSlashesPair) {
 							if(slashesToBrowse == extraSlashes) {contextStartIndex = i;}
 							slashesToBrowse--;
 							if (slashesToBrowse == 0) {
-								if (i == tmp.Length - 1) break;
+								if (i == contextUriString.Length - 1) break;
 								// gefundener "/"-Block wird fuer Kontext akzeptiert.
-								if(tmp[i+1] == '/') { protocolSlashesPair = true; contextStartIndex = -1; slashesToBrowse = extraSlashes; }	 
+								if(contextUriString[i+1] == '/') { protocolSlashesPair = true; contextStartIndex = -1; slashesToBrowse = extraSlashes; }	 
 										// Restart, wenn das Muster des Protokolls gefunden wurde.
 								else break; 
 										// sonst Ende: wir haben den konkreten Beginn des Kontexts eingegrenzt.
@@ -61,7 +61,7 @@ namespace WebseitenMonitor.UriUtilities {
 			if (useAllSlashesForCalculations) {
 				// With no matching run, contextStartIndex stays -1 and Substring throws
 				// ArgumentOutOfRangeException, which is not caught here.
-				try {targetUri = new Uri(tmp.Substring(0, contextStartIndex) + uriToMakeAbsolute);}
+				try {targetUri = new Uri(contextUriString.Substring(0, contextStartIndex) + uriToMakeAbsolute);}
 				catch(UriFormatException) {}
 				return targetUri;
 			}
@@ -73,16 +73,16 @@ namespace WebseitenMonitor.UriUtilities {
 				/** VI:  Base-Url des Contextes bis zum letzten "/" suchen, ":/" wird ignoriert. **/
 				// Context reicht nur bis zum letzten "/" vor Query und Fragment
 				int baseUrlEndIndex = -1;
-				int pathEndIndex = tmp.IndexOfAny(new char[] {'?', '#'});
-				for (int i = (pathEndIndex < 0 ? tmp.Length : pathEndIndex) - 1; i >= 0; i--) {
-					if(tmp[i] == '/') {
+				int pathEndIndex = contextUriString.IndexOfAny(new char[] {'?', '#'});
+				for (int i = (pathEndIndex < 0 ? contextUriString.Length : pathEndIndex) - 1; i >= 0; i--) {
+					if(contextUriString[i] == '/') {
 						baseUrlEndIndex = i;
 						break;
 					}
 				}
 				if (baseUrlEndIndex == -1) { return null; }
 				/** VII: Base-Url des Contextes und uriToMakeAbsolute zusammenfassen. **/
-				StringBuilder sb = new StringBuilder(tmp.Substring(0, baseUrlEndIndex + 1));
+				StringBuilder sb = new StringBuilder(contextUriString.Substring(0, baseUrlEndIndex + 1));
 				sb.Append(uriToMakeAbsolute);
 
 				int outerStartIndex = baseUrlEndIndex;
@@ -131,8 +131,7 @@ namespace WebseitenMonitor.UriUtilities {
 			if (outerStartIndex <= rootSlashIndex) {
 				return -1;
 			}
-			int start = outerStartIndex - 1;
-			for (int i = start; i >= rootSlashIndex; i--) {
+			for (int i = outerStartIndex - 1; i >= rootSlashIndex; i--) {
 				if(sb[i] == '/'){ return i; }
 			}
 			return -1;

@@ -239,22 +239,22 @@ namespace WebseitenMonitor.UserSelection
 			tagScanner.Init(enhanceStringBuilder.ToString(bodyTag.beginPos, bodyTag.endPos - bodyTag.beginPos + 1));
 			HtmlTagAttributeToken attributeToken = null;
 
-			ArrayList removeIndexes = new ArrayList();
+			ArrayList attributesToRemove = new ArrayList();
 			attributeToken = tagScanner.NextAttribute();
 			while (attributeToken.kind != HtmlTagAttributeToken.eof)
 			{
 				if (attributeToken.name.Equals("onload") || attributeToken.name.Equals("onunload"))
-					removeIndexes.Add(attributeToken);
+					attributesToRemove.Add(attributeToken);
 				attributeToken = tagScanner.NextAttribute();
 			}
 
 			// Removal runs backwards so that deleting a later attribute does not shift the
 			// positions of earlier ones still to be removed.
-			for (int i = removeIndexes.Count - 1; i >= 0; i--)
+			for (int i = attributesToRemove.Count - 1; i >= 0; i--)
 			{
-				enhanceStringBuilder.Remove(((HtmlTagAttributeToken) removeIndexes[i]).nameBeginPos + bodyTag.beginPos,
-				                            ((HtmlTagAttributeToken) removeIndexes[i]).valOuterEndPos -
-				                            ((HtmlTagAttributeToken) removeIndexes[i]).nameBeginPos);
+				enhanceStringBuilder.Remove(((HtmlTagAttributeToken) attributesToRemove[i]).nameBeginPos + bodyTag.beginPos,
+				                            ((HtmlTagAttributeToken) attributesToRemove[i]).valOuterEndPos -
+				                            ((HtmlTagAttributeToken) attributesToRemove[i]).nameBeginPos);
 			}
 			// <body onload="... " innerBodyStuff </body>
 			enhanceStringBuilder.Insert(bodyTag.beginPos + bodyTag.name.Length + 1,

@@ -335,10 +335,10 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 
 					// At this point d.childDocuments still holds the parsed link descriptions from
 					// the previous level.
-					foreach (ParsedLinkDescription l in d.childDocuments) {
+					foreach (ParsedLinkDescription link in d.childDocuments) {
 						ObservedDocument child = new ObservedDocument();
-						child.url = l.absoluteLinkUri;
-						child.delegateFor = (ObservedDocument)markedDocs[l.absoluteLinkUri];
+						child.url = link.absoluteLinkUri;
+						child.delegateFor = (ObservedDocument)markedDocs[link.absoluteLinkUri];
 						if (child.delegateFor != null) {
 							child.kind = ObservedDocumentKind.Delegate;
 							oldOriginalDocument = (ObservedDocument)oldOriginals[d.url];
@@ -361,7 +361,7 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 						} else {
 							htmlRetriever = new HttpHtmlRetriever();
 							retrieveResult = htmlRetriever.Retrieve(
-								l.absoluteLinkUri.ToString(), out html, out myMsg);
+								link.absoluteLinkUri.ToString(), out html, out myMsg);
 							if (retrieveResult == HttpHtmlRetriever.RetrieveResult.InvalidResponseMimeType) {
 								child.state = ObservedDocumentState.InvalidMimeType;
 								children.Add(child);
@@ -370,10 +370,10 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 								// different state. A link that fails on its first appearance does
 								// not mark the site as Changed.
 								if (oldOriginals != null) {
-									ObservedDocument oldObservedURL =
+									ObservedDocument oldDocument =
 										(ObservedDocument)oldOriginals[child.url];
-									if (oldObservedURL != null
-										&& oldObservedURL.state!=ObservedDocumentState.InvalidMimeType)
+									if (oldDocument != null
+										&& oldDocument.state!=ObservedDocumentState.InvalidMimeType)
 										myChangeState = ChangeStateEnum.Changed;
 								}
 							} else if (retrieveResult != HttpHtmlRetriever.RetrieveResult.Ok) {
@@ -381,10 +381,10 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 								children.Add(child);
 								markedDocs.Add(child.url, child);
 								if (oldOriginals != null) {
-									ObservedDocument oldObservedURL =
+									ObservedDocument oldDocument =
 										(ObservedDocument)oldOriginals[child.url];
-									if (oldObservedURL != null
-										&& oldObservedURL.state!=ObservedDocumentState.Unretrievable)
+									if (oldDocument != null
+										&& oldDocument.state!=ObservedDocumentState.Unretrievable)
 										myChangeState = ChangeStateEnum.Changed;
 								}
 							} else {
@@ -395,10 +395,10 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 									children.Add(child);
 									markedDocs.Add(child.url, child);
 									if (oldOriginals != null) {
-										ObservedDocument oldObservedURL =
+										ObservedDocument oldDocument =
 											(ObservedDocument)oldOriginals[child.url];
-										if (oldObservedURL != null
-											&& oldObservedURL.state!=ObservedDocumentState.NotHashable)
+										if (oldDocument != null
+											&& oldDocument.state!=ObservedDocumentState.NotHashable)
 											myChangeState = ChangeStateEnum.Changed;
 									}
 								} else {
@@ -406,7 +406,7 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 									// 2, iteration 0 fetches level 1 and parses its links, and
 									// iteration 1 fetches level 2 without parsing.
 									if (iteration < depth - 1) {
-										if (!parseDocumentForLinks(html, l.absoluteLinkUri, out child.childDocuments)) {
+										if (!parseDocumentForLinks(html, link.absoluteLinkUri, out child.childDocuments)) {
 											// Absturz verhindern
 											child.childDocuments = new ArrayList();
 										}
@@ -563,19 +563,19 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 
 		private void recursiveLogObservedDocumentTree(ObservedDocument node,
 			ref StringBuilder sb, int depth) {
-			string ins = "";
+			string indent = "";
 			for (int i = 0; i < depth; i++)
-				ins += "          ";
+				indent += "          ";
 			if (node == null) {
-				sb.Append("\n"+ins+"null\n");
+				sb.Append("\n"+indent+"null\n");
 				return;
 			}
-			sb.Append("\n" + ins + "kind: " + node.kind + "\n");
-			sb.Append(ins + "state: " + node.state + "\n");
-			sb.Append(ins + "title: " + node.title + "\n");
-			sb.Append(ins + "url: " + node.url + "\n");
-			sb.Append(ins + "hash: " + byteArrayToString(node.hashValue) + "\n");
-			sb.Append(ins + "delegateFor: " + (node.delegateFor == null ? "null" :
+			sb.Append("\n" + indent + "kind: " + node.kind + "\n");
+			sb.Append(indent + "state: " + node.state + "\n");
+			sb.Append(indent + "title: " + node.title + "\n");
+			sb.Append(indent + "url: " + node.url + "\n");
+			sb.Append(indent + "hash: " + byteArrayToString(node.hashValue) + "\n");
+			sb.Append(indent + "delegateFor: " + (node.delegateFor == null ? "null" :
 				node.delegateFor.url.ToString()) + "\n\n");
 			if (node.childDocuments != null) {
 				foreach (ObservedDocument d in node.childDocuments)
@@ -587,11 +587,11 @@ namespace WebseitenMonitor.DomainObjects.Behaviour {
 		/// Bytes are written in decimal with no separator. For example, {1, 23} and {12, 3} both
 		/// print as "123", so the output serves only for reading.
 		/// </summary>
-		private string byteArrayToString(byte[] a) {
-			if (a == null)
+		private string byteArrayToString(byte[] bytes) {
+			if (bytes == null)
 				return "null";
 			StringBuilder sb = new StringBuilder();
-			foreach (byte b in a)
+			foreach (byte b in bytes)
 				sb.Append(b);
 			return sb.ToString();
 		}
