@@ -28,9 +28,9 @@ namespace WebseitenMonitor.Admin {
 			Hashtable users;
 			string outMessage;
 
-			UsersMediator.ReadResult rResult =UsersMediator. LoadUsers (new string[] { "users" }, out users, out outMessage);
+			UsersMediator.ReadResult readResult = UsersMediator.LoadUsers (new string[] { "users" }, out users, out outMessage);
 
-			if (rResult == UsersMediator.ReadResult.Ok) {
+			if (readResult == UsersMediator.ReadResult.Ok) {
 				UserList.DataSource = users;
 				UserList.DataTextField = "Value";
 				UserList.DataValueField = "Key";
@@ -38,9 +38,9 @@ namespace WebseitenMonitor.Admin {
 			}
 
 			Hashtable admins;
-			rResult =UsersMediator. LoadUsers (new string[] { "admins" }, out admins, out outMessage);
+			readResult = UsersMediator.LoadUsers (new string[] { "admins" }, out admins, out outMessage);
 			
-			if (rResult == UsersMediator.ReadResult.Ok) {
+			if (readResult == UsersMediator.ReadResult.Ok) {
 				AdminList.DataSource = admins;
 				AdminList.DataTextField = "Value";
 				AdminList.DataValueField = "Key";
@@ -76,9 +76,9 @@ namespace WebseitenMonitor.Admin {
 			if (UserList.SelectedItem != null) {
 				int id = int.Parse(UserList.SelectedItem.Value);
 				string outMessage;
-				UsersMediator.DeleteResult dResult =UsersMediator.DeleteUser (id, out outMessage);
+				UsersMediator.DeleteResult deleteResult = UsersMediator.DeleteUser (id, out outMessage);
 
-				if (dResult == UsersMediator.DeleteResult.Ok) {
+				if (deleteResult == UsersMediator.DeleteResult.Ok) {
 					Response.Redirect ("./UserManagement_Main.aspx");
 				} else {
 					ErrorLabel.Text = outMessage;
@@ -114,9 +114,9 @@ namespace WebseitenMonitor.Admin {
 			if (AdminList.SelectedItem != null) {
 				int id = int.Parse(AdminList.SelectedItem.Value);
 				string outMessage;
-				UsersMediator.DeleteResult dResult =UsersMediator.DeleteUser (id, out outMessage);
+				UsersMediator.DeleteResult deleteResult = UsersMediator.DeleteUser (id, out outMessage);
 
-				if (dResult == UsersMediator.DeleteResult.Ok) {
+				if (deleteResult == UsersMediator.DeleteResult.Ok) {
 					Response.Redirect ("./UserManagement_Main.aspx");
 				} else {
 					ErrorLabel.Text = outMessage;

@@ -148,10 +148,10 @@ namespace WebseitenMonitor.Ui
 				cmd.Parameters.Add(new SqlParameter("@CATNAME", name));
 				cmd.Parameters.Add(new SqlParameter("@ID", id));
 				cmd.Parameters.Add(new SqlParameter("@USRID", userId));
-				int num = cmd.ExecuteNonQuery();
-				if (num != 1) {
+				int affected = cmd.ExecuteNonQuery();
+				if (affected != 1) {
 					// error inconsistence in db
-					log.Error("Update of Categories table for change of categoryname didn't affect exactly one row [#affected: " + num + "].");
+					log.Error("Update of Categories table for change of categoryname didn't affect exactly one row [#affected: " + affected + "].");
 					errorMsg = "Es ist eine Datenbankinkonsistenz aufgetreten.";
 					return ChangeCategoryResult.Error;
 				}
@@ -182,13 +182,13 @@ namespace WebseitenMonitor.Ui
 				return InsertCategoryResult.InvalidParams;
 			}
 			
-			CategoryNode cn;
+			CategoryNode parentNode;
 			
 			if (parentId == -1) {
-				cn = null;
+				parentNode = null;
 			} else {
-				cn = findCategoryNode(parentId);
-				if (cn == null) {
+				parentNode = findCategoryNode(parentId);
+				if (parentNode == null) {
 					errorMsg = "Die übergebene Einfügeposition existiert nicht.";
 					return InsertCategoryResult.InvalidParams;
 				}
@@ -202,7 +202,7 @@ namespace WebseitenMonitor.Ui
 				con.Open();
 				IDbCommand cmd = con.CreateCommand();
 				
-				if (cn == null) {
+				if (parentNode == null) {
 					// create new root node
 					cmd.CommandText = "INSERT INTO " + DbTableOwnerPrefix + "Categories (CategoryName,Fk_Users) VALUES (@CATNAME,@USRID);SELECT SCOPE_IDENTITY() AS [SCOPE_IDENTITY]";
 					cmd.Parameters.Add(new SqlParameter("@CATNAME", name));
@@ -212,16 +212,16 @@ namespace WebseitenMonitor.Ui
 					cmd.CommandText = "INSERT INTO " + DbTableOwnerPrefix + "Categories (CategoryName,Fk_Users,Fk_ParentCategory) VALUES (@CATNAME,@USRID,@PARCAT);SELECT SCOPE_IDENTITY() AS [SCOPE_IDENTITY]";
 					cmd.Parameters.Add(new SqlParameter("@CATNAME", name));
 					cmd.Parameters.Add(new SqlParameter("@USRID", userId));
-					cmd.Parameters.Add(new SqlParameter("@PARCAT", cn.Id));
+					cmd.Parameters.Add(new SqlParameter("@PARCAT", parentNode.Id));
 				}
 											
-				int val = Convert.ToInt32((decimal)cmd.ExecuteScalar());
+				int newId = Convert.ToInt32((decimal)cmd.ExecuteScalar());
 		
-				if (cn == null) {
-					roots.Add(new CategoryNode(val,name,null));
+				if (parentNode == null) {
+					roots.Add(new CategoryNode(newId,name,null));
 				} else {
-					cn.Kind = CategoryNodeKind.NonLeaf;
-					cn.ChildNodes.Add(new CategoryNode(val,name,cn));
+					parentNode.Kind = CategoryNodeKind.NonLeaf;
+					parentNode.ChildNodes.Add(new CategoryNode(newId,name,parentNode));
 				}
 		
 			} catch (Exception e) {
@@ -247,7 +247,6 @@ namespace WebseitenMonitor.Ui
 			IDbConnection con = null;
 			roots = new ArrayList();
 			
-			ArrayList tmpList = new ArrayList();
 			try {
 				con = new SqlConnection(connString);
 				con.Open();
@@ -284,8 +283,6 @@ namespace WebseitenMonitor.Ui
 		}
 		
 		private bool LoadChilds(CategoryNode parentNode, IDbConnection con) {
-			string connString = ConfigurationSettings.AppSettings["DbConnectionString"];
-			
 			parentNode.ChildNodes = new ArrayList();
 			
 			try {
@@ -377,7 +374,7 @@ namespace WebseitenMonitor.Ui
 			}
 			
 			IDbCommand cmd;
-			int index;
+			int affected;
 						
 			// Delete Category
 			try {
@@ -386,9 +383,9 @@ namespace WebseitenMonitor.Ui
 				cmd.Parameters.Add(new SqlParameter("@ID", node.Id));
 				
 				cmd.Transaction = trans;
-				index = cmd.ExecuteNonQuery();
-				if (index != 1) {
-					log.Error("Deleting Category didnt't affect exactly one Row as expected [Id: " + node.Id + " #Affected: " + index + "]");
+				affected = cmd.ExecuteNonQuery();
+				if (affected != 1) {
+					log.Error("Deleting Category didnt't affect exactly one Row as expected [Id: " + node.Id + " #Affected: " + affected + "]");
 					return false;
 				}				
 			} catch (Exception e) {

@@ -97,7 +97,7 @@ namespace WebseitenMonitor.Ui {
 
 		internal int Id;
 		internal string Name;
-		internal string RootDocument {get {return (rootDocument == null)?"null":rootDocument.title;}}
+		internal string RootDocumentTitle {get {return (rootDocument == null)?"null":rootDocument.title;}}
 		internal Uri Url;
 		internal ChangeStateEnum ChangeState;
 		internal DateTime Date;
