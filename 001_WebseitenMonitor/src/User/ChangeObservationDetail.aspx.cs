@@ -105,11 +105,11 @@ namespace WebseitenMonitor.User {
 
 			// Behandlung der Open- bzw. Close-Änderungsanforderung
 
-			int changeStateSwitch;
+			int documentId;
 			if ( Request.Params["open"] != null ) {
 				try {
-					changeStateSwitch = Convert.ToInt32(Request.Params["open"]);
-					obsTree.OpenDocumentChilds(changeStateSwitch);
+					documentId = Convert.ToInt32(Request.Params["open"]);
+					obsTree.OpenDocumentChilds(documentId);
 				} catch {
 					Session["ErrorMessage"] = "Die Seite wurde ung&uuml;ltig parametrisiert.";
 					Response.Redirect("./ErrorPage.aspx");
@@ -118,8 +118,8 @@ namespace WebseitenMonitor.User {
 			}
 			if ( Request.Params["close"] != null ) {
 				try {
-					changeStateSwitch = Convert.ToInt32(Request.Params["close"]);
-					obsTree.CloseDocumentChilds(changeStateSwitch);
+					documentId = Convert.ToInt32(Request.Params["close"]);
+					obsTree.CloseDocumentChilds(documentId);
 				} catch {
 					Session["ErrorMessage"] = "Die Seite wurde ung&uuml;ltig parametrisiert.";
 					Response.Redirect("./ErrorPage.aspx");
@@ -128,8 +128,8 @@ namespace WebseitenMonitor.User {
 			}
 			if ( Request.Params["openrec"] != null ) {
 				try {
-					changeStateSwitch = Convert.ToInt32(Request.Params["openrec"]);
-					obsTree.OpenDocumentDescendentsOrSelf(changeStateSwitch);
+					documentId = Convert.ToInt32(Request.Params["openrec"]);
+					obsTree.OpenDocumentDescendentsOrSelf(documentId);
 				} catch {
 					Session["ErrorMessage"] = "Die Seite wurde ung&uuml;ltig parametrisiert.";
 					Response.Redirect("./ErrorPage.aspx");
@@ -138,8 +138,8 @@ namespace WebseitenMonitor.User {
 			}
 			if ( Request.Params["closerec"] != null ) {
 				try {
-					changeStateSwitch = Convert.ToInt32(Request.Params["closerec"]);
-					obsTree.CloseDocumentDescendentsOrSelf(changeStateSwitch);
+					documentId = Convert.ToInt32(Request.Params["closerec"]);
+					obsTree.CloseDocumentDescendentsOrSelf(documentId);
 				} catch {
 					Session["ErrorMessage"] = "Die Seite wurde ung&uuml;ltig parametrisiert.";
 					Response.Redirect("./ErrorPage.aspx");

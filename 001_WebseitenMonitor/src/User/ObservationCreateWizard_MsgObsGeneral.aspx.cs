@@ -99,7 +99,7 @@ namespace WebseitenMonitor.User {
         /// <param name="args">Additional event arguments.</param>
         protected void BackButtonClicked(object sender, EventArgs args) {
 			// save informations, user entered on this page
-			Session["CreateWizard_MsgObsGuiCreateMode"] = MsgGuiDrivenChoosenRadioButton.Checked?true:false;
+			Session["CreateWizard_MsgObsGuiCreateMode"] = MsgGuiDrivenChoosenRadioButton.Checked;
 
 			// go to last wizard page
 			Response.Redirect("./ObservationCreateWizard_General.aspx");
@@ -139,7 +139,7 @@ namespace WebseitenMonitor.User {
 			else {
 				// The choice is only stored on the expert path, so Back from the expert page shows
 				// expert mode again.
-				Session["CreateWizard_MsgObsGuiCreateMode"] = MsgGuiDrivenChoosenRadioButton.Checked?true:false;
+				Session["CreateWizard_MsgObsGuiCreateMode"] = MsgGuiDrivenChoosenRadioButton.Checked;
 				Response.Redirect("./ObservationCreateWizard_MsgObsExpert.aspx");
 			}
 			return;

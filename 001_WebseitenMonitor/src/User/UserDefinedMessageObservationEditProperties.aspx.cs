@@ -259,9 +259,9 @@ namespace WebseitenMonitor.User {
 						}
 						else if (changeRes == WebseitenMonitor.DomainObjects.Behaviour.UserDefinedMessageObservation.ChangePropertiesEnum.OkApplied) {
 							// changes successfully applied -> write to database
-							WebseitenMonitor.DataAccess.UserDefinedMessageObservationMediator.UpdateResult ures =
+							WebseitenMonitor.DataAccess.UserDefinedMessageObservationMediator.UpdateResult updateResult =
 								WebseitenMonitor.DataAccess.UserDefinedMessageObservationMediator.UpdateChangedPropertiesUserDefinedMessageObservation(observation, out connectionErrorMessage);
-							if (ures != WebseitenMonitor.DataAccess.UserDefinedMessageObservationMediator.UpdateResult.Ok) {
+							if (updateResult != WebseitenMonitor.DataAccess.UserDefinedMessageObservationMediator.UpdateResult.Ok) {
 								// write error -> Error page
 								Session["ErrorMessage"] = "Beim Aktualisieren der Eigenschaften des Beobachtungskanals in der Datenbank ist ein Problem aufgetreten!";
 								Response.Redirect("./ErrorPage.aspx");

@@ -59,10 +59,10 @@ namespace WebseitenMonitor.User.Select {
 			# region Build abosulute Uri's to scripts and other web application ressources.
 
 
-			System.Text.StringBuilder selectionBuilderCode = null;
+			System.Text.StringBuilder enhancedPage = null;
 			string absoluteUriToUserSelectionScript = null;
-			string absoluteApplicationroot = null;
-			Uri absoluteApplicationrootUri;
+			string absoluteUriToFormTarget = null;
+			Uri formTargetUri;
 
 			try {
 				absoluteUriToUserSelectionScript = new Uri (
@@ -75,7 +75,7 @@ namespace WebseitenMonitor.User.Select {
 					"./User/Select/Script/UserSelectScript.js"
 				).AbsoluteUri;
 
-				absoluteApplicationrootUri = new Uri (
+				formTargetUri = new Uri (
 					new Uri (System.Configuration.ConfigurationSettings.AppSettings ["myAppUriAbsolutePathPrefix"]  // z. B. "http://localhost"
 						+ Request.ApplicationPath // z. B. "/MyApplicationName"
 						+ "/" // Application ressources are assumed to be located directly under MyApplication.
@@ -85,7 +85,7 @@ namespace WebseitenMonitor.User.Select {
 					Session ["NewObservationName"] != null ? "./User/UserDefinedObservationSelectTarget.aspx" : "./User/Select/SelectionResultPage.aspx"
 				);
 
-				absoluteApplicationroot = absoluteApplicationrootUri.AbsoluteUri;
+				absoluteUriToFormTarget = formTargetUri.AbsoluteUri;
 
 			} catch {
 				Response.Output.Write ("<html><head></head><body><p>Es ist ein Fehler aufgetreten: Keine absoluten Script-bezogenen URI's bestimmbar.</p></body></html>");
@@ -107,8 +107,8 @@ namespace WebseitenMonitor.User.Select {
 			UserSelection.UserSelectionHtmlPageEnhancer.EnhanceHtmlPageResult enhanceResult = userSelectionHandler.EnhanceHtmlPage ( new System.IO.StringReader(sourceContents), // Text
 				absoluteBaseSourceUri, // Teil der Auswahlstring-Mappings
 				absoluteUriToUserSelectionScript, // Script Location
-				absoluteApplicationroot,
-    			out selectionBuilderCode,
+				absoluteUriToFormTarget,
+    			out enhancedPage,
 				out logMessage
 			);
 
@@ -121,7 +121,7 @@ namespace WebseitenMonitor.User.Select {
 
 
 			// Ausgabe des "angereicherten" Quelleninhaltes.
-			Response.Output.Write (selectionBuilderCode.ToString ());
+			Response.Output.Write (enhancedPage.ToString ());
 
 			Session ["NewObservationHtmlText"] = // alternativ aus der Datenbank laden
 				sourceContents;
